@@ -77,6 +77,43 @@ namespace bambino.instruction
         internal static int MIN_SPEED_TO_EARLY_WARNING_SOUNDS = 20 * 1000;
 
         internal static int MAN_MAP_ROUTE_DISTANCE = 400;
+        /** Road types up to this one are highways */
+        internal const int MIN_HIGHWAY_ROAD_TYPE = 2;
+
+        /** Lowest speed (m/s) assumed when sound play ranges are calculated */
+        internal const int ASSUMED_SPEED_FOR_RANGE_CALC = 14;
+
+        /** Instruction text types, in the order of InstUtil's key map */
+        internal const int INST_TEXT_IN_DIST_FROM_TO_NAME = 0;
+        internal const int INST_TEXT_IN_DIST_TO_NAME = 1;
+        internal const int INST_TEXT_IN_DIST_FROM_NAME = 2;
+        internal const int INST_TEXT_IN_DIST = 3;
+        internal const int INST_TEXT_NOW_WITH_NAME = 4;
+        internal const int INST_TEXT_NOW = 5;
+        internal const int INST_TEXT_NUM_OF_TYPES = 6;
+
+        /** Pedestrian maneuver map: the arrow's length before and after the maneuver */
+        internal const int PED_BEFORE_DIST = 30;
+        internal const int PED_AFTER_DIST = 20;
+
+        /** Maximum number of roundabout points averaged into the map pivot */
+        internal const int MAX_ROUNDABOUTS_POINTS = 12;
+
+        /**
+         * Warning sounds: the distance (meters) each is placed at and its distance code
+         * (1 km, 1 mile, 500 m, half a mile; 300 m and a quarter mile are codes 3 and 7)
+         */
+        internal const int IN_X_KM = 1000;
+        internal const int IN_X_KM_PARAMS = 4;
+        internal const int IN_X_MILES = 1609;
+        internal const int IN_X_MILES_PARAMS = 6;
+        internal const int IN_X_METERS = 500;
+        internal const int IN_X_METERS_PARAMS = 10;
+        internal const int IN_X_YARDS = 805;
+        internal const int IN_X_YARDS_PARAMS = 8;
+        internal const int IN_XXX_METERS = 300;
+        internal const int IN_XXX_YARDS = 402;
+
         public const int WORST_GPS_ACCURACY = 40;
         public const int BEST_GPS_ACCURACY = 3;
     }

@@ -1,6 +1,7 @@
 namespace bambino.instruction
 {
 	using System;
+	using System.Collections;
 	using StringBuilder = System.Text.StringBuilder;
 	using Action = bambino.common.instruction.Action;
 	using Instruction = bambino.common.instruction.Instruction;

@@ -17,7 +17,6 @@ static class RectangularArrays {
   }
 }
 namespace bambino.instruction {
-    using java.io;
     using System;
     internal sealed class ItineraryInfo {
         public int m_iconCode;
