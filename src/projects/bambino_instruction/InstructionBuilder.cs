@@ -1453,7 +1453,6 @@ namespace bambino.instruction
 				int cLinkID = m_linksToMap.m_linksIDsArr[m_linksToMap.m_numActualLinks - 1];
 				if (m_repository.isSegmentAvailable(cLinkID))
 				{
-					m_linksToMap.addElement(cLinkID);
 					int distOnMap = m_repository.calcSegmentLength(cLinkID);
 					while (distOnMap < sizeOfMapRect)
 					{

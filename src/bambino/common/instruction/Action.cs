@@ -56,7 +56,7 @@ namespace bambino.common.instruction
 			string ret = "type " + m_actionType + ", dist " + m_distToDest + ", junc dist " + m_juncDistToDest;
 			if (m_actionType == SOUND)
 			{
-				ret += ", sound type " + m_soundType + ", priority " + m_priority + ", sounds [" + string.Join(" ", m_soundFiles, 0, m_numSoundFiles) + "]";
+				ret += ", sound type " + m_soundType + ", priority " + m_priority + ", sounds [" + string.Join(" ", new System.ArraySegment<int>(m_soundFiles, 0, m_numSoundFiles)) + "]";
 			}
 			return ret;
 		}
