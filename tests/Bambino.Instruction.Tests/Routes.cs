@@ -16,17 +16,21 @@ namespace bambino.tests
 	/// </summary>
 	internal static class Routes
 	{
-		/// <summary>A left turn from Oak Street (link 1, north) into Elm Street (link 2, west), whose
-		/// destination lies 200 m on; link 1 is length meters long and driven in time seconds.</summary>
+		/// <summary>A left turn from Oak Street (link 1, north) into Elm Street (link 2, west, 300 m), then
+		/// Bay Street (link 3) where the destination lies 200 m on, on the left; link 1 is length meters
+		/// long and driven in time seconds.</summary>
 		internal static RouteRepository turn(int length = 400, int time = 40, int road = 5, string extra = "")
 		{
 			return route("segment id=1 road=" + road + " points=0,0;0," + length,
 				"segment id=2 road=5 points=0," + length + ";-300," + length,
+				"segment id=3 road=5 points=-300," + length + ";-300," + (length + 400),
 				"name seg=1 type=STREET_NAME text=\"Oak Street\"",
 				"name seg=2 type=STREET_NAME text=\"Elm Street\"",
+				"name seg=3 type=STREET_NAME text=\"Bay Street\"",
 				"link id=1 time=" + time + " succ=2 parts=2 jtype=1 dir=14 angle=90",
-				"link id=2 time=30 jtype=5 dir=13",
-				"destination link=2 pos=200 side=left",
+				"link id=2 time=30 succ=3",
+				"link id=3 time=30 jtype=5 dir=13",
+				"destination link=3 pos=200 side=left",
 				extra);
 		}
 
