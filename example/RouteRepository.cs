@@ -245,8 +245,8 @@ namespace bambino.example
 
 		public int getNextLink(int linkID)
 		{
-			int index = m_route.IndexOf(linkID);
-			return index >= 0 && index + 1 < m_route.Count ? m_route[index + 1] : 0;
+			Link link;
+			return m_links.TryGetValue(linkID, out link) ? link.m_nextLink : 0;
 		}
 
 		public int getSegmentRoadType(int linkID)
