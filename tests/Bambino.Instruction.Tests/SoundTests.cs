@@ -62,6 +62,20 @@ namespace bambino.tests
 		}
 
 		[Theory]
+		[InlineData(1, "WEST")]
+		[InlineData(2, "NORTH")]
+		[InlineData(3, "EAST")]
+		[InlineData(4, "SOUTH")]
+		public void aRoadNumberIsSaidWithItsDirection(int dir, string prompt)
+		{
+			RouteRepository repository = Routes.route("segment id=1 points=0,0;0,400", "segment id=2 points=0,400;-300,400",
+				"segment id=3 points=-300,400;-300,800", "name seg=2 type=PRIMARY_DOT_NAME text=A9 dir=" + dir,
+				"link id=1 time=40 succ=2 parts=2 jtype=1 dir=14 angle=90", "link id=2 time=30 succ=3",
+				"link id=3 time=30 jtype=5 dir=13", "destination link=3 pos=200 side=right");
+			Assert.Equal("40: [TURN_LEFT TO A 9 " + prompt + "]", Routes.sounds(Routes.build(repository, 1, 0))[1]);
+		}
+
+		[Theory]
 		[InlineData(1000, true, false, new[] { "800: [SPEED_CAMERA_AHEAD IN_800_METERS]", "100: [SPEED_CAMERA_AHEAD NOW]" })]
 		[InlineData(1000, false, false, new[] { "800: [SPEED_CAMERA_AHEAD IN_HALF_MILE]", "100: [SPEED_CAMERA_AHEAD NOW]" })]
 		[InlineData(500, true, false, new[] { "400: [SPEED_CAMERA_AHEAD IN_400_METERS]", "100: [SPEED_CAMERA_AHEAD NOW]" })]

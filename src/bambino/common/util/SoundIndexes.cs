@@ -47,10 +47,10 @@ namespace bambino.common.util
 		public const int NUMBER_NAME = 51;
 		public const int TO = 52;
 		public const int ON = 53;
-		public const int NW = 54;
-		public const int SE = 55;
-		public const int SW = 56;
-		public const int NE = 57;
+		public const int WEST = 54;
+		public const int NORTH = 55;
+		public const int EAST = 56;
+		public const int SOUTH = 57;
 		public const int ROUTING = 58;
 		public const int HIGHWAY = 59;
 		public const int UNSUPPORTED_UTURN = 60;

@@ -833,16 +833,16 @@ namespace bambino.instruction
 				switch (firstSegName.m_direction)
 				{
 					case Segment.SegName.DIRECTION_WEST: 
-						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.NW);
+						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.WEST);
 						break;
 					case Segment.SegName.DIRECTION_NORTH: 
-						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.SE);
+						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.NORTH);
 						break;
 					case Segment.SegName.DIRECTION_EAST: 
-						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.SW);
+						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.EAST);
 						break;
 					case Segment.SegName.DIRECTION_SOUTH: 
-						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.NE);
+						action.m_soundFiles[action.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.SOUTH);
 						break;
 				}
 			}
