@@ -146,6 +146,11 @@ namespace bambino.tests
 				Assert.Equal(new[] { 1, 2 }, inst.m_coveredLinks[..inst.m_numCoveredLinks]);
 				Assert.Equal("Elm Street", Routes.actions(inst, Action.TEXT)[0].m_textMsg);
 				Assert.Equal(Action.ICON_DUMMY, Routes.actions(inst, Action.ICON)[0].m_iconCode);
+
+				// one link left before the missing data still shows its street and the dummy icon
+				inst = Routes.build(repository, 2, 10);
+				Assert.Equal("Elm Street", Routes.actions(inst, Action.TEXT)[0].m_textMsg);
+				Assert.Equal(400, Routes.actions(inst, Action.ICON)[0].m_distToDest);
 			}
 		}
 

@@ -487,7 +487,7 @@ namespace bambino.instruction
 				int linkID = 0;
 				int lastLinkID = 0;
 				int startDistToDest = -1;
-				if (junction.m_coveredLinksList.m_numActualLinks > 1)
+				if (junction.m_coveredLinksList.m_numActualLinks > 0)
 				{
 					linkID = junction.m_coveredLinksList.m_linksIDsArr[0];
 					lastLinkID = junction.m_coveredLinksList.m_linksIDsArr[junction.m_coveredLinksList.m_numActualLinks - 1];
