@@ -54,6 +54,9 @@ namespace bambino.tests
 			Assert.Equal(new List<int> { 23 }, icons(dest));
 			Assert.Equal(InstConf.MIN_DIST_TO_DEST, Routes.actions(dest, Action.DESTINATION)[0].m_distToDest);
 			Assert.Equal(new[] { "20: [DESTINATION_REACHED ON_THE_RIGHT]" }, Routes.sounds(dest));
+			// the arrow runs from half the street map's margin before the destination up to it
+			LinkToMap destLink = Routes.actions(dest, Action.MAP)[0].m_maData.m_links[0];
+			Assert.Equal(new[] { 60, 100 }, new int[] { destLink.m_firstSwitchPos, destLink.m_secondSwitchPos });
 
 			// past the destination nothing is left to find
 			Assert.Equal(-3, Routes.builder(repository).buildInstruction(Routes.at(repository, 5, 150), new Instruction(), new Instruction(), true, true, Program.ALL_ACTIONS, false));

@@ -1651,6 +1651,10 @@ namespace bambino.instruction
 			int tDistance = 0;
 			int tLinkID = junction.m_coveredLinksList.m_linksIDsArr[linkIDIndex];
 			tDistance = m_repository.calcSegmentLength(tLinkID);
+			if (junction.m_junctionType == Junction.JUNC_DESTINATION)
+			{
+				tDistance = m_repository.checkDestinationPositionOnLink(tLinkID);
+			}
 			while (tDistance < beforeDistance && linkIDIndex > 0)
 			{ // Maybe should change the loop structure...
 				linkIDIndex--;
