@@ -137,7 +137,10 @@ namespace bambino.example
 			Segment.SegName name = new Segment.SegName();
 			while (InstUtil.getNameTypeStr(name.m_type) != f["type"])
 			{
-				name.m_type++;
+				if (++name.m_type > Segment.SegName.TOWARDS_TEXT_NEG)
+				{
+					throw new FormatException("unknown name type " + f["type"]);
+				}
 			}
 			name.m_name = f["text"];
 			name.m_nameOffset = seg.m_numNames;
