@@ -75,6 +75,27 @@ namespace bambino.tests
 				new Instruction(), true, true, Program.ALL_ACTIONS, false));
 		}
 
+		[Fact]
+		public void aCompositeEndsBeforeAJunctionWhoseNameIsMissing()
+		{
+			// eleven links of 40 m lead to a left turn, 90 m before a right turn onto a road whose name has not arrived
+			List<string> lines = new List<string>();
+			for (int i = 1; i <= 11; i++)
+			{
+				lines.Add("segment id=" + i + " points=0," + (i - 1) * 40 + ";0," + i * 40);
+				lines.Add("link id=" + i + " time=3 succ=" + (i + 1) + (i == 11 ? " parts=2 jtype=1 dir=14 angle=90" : ""));
+			}
+			RouteRepository repository = Routes.route(string.Join("\n", lines), "segment id=12 points=0,440;-90,440",
+				"segment id=13 points=-90,440;-90,840", "segment id=14 points=-90,840;-90,940", "segment id=15 points=-90,940;-90,990",
+				"name seg=12 type=STREET_NAME text=\"Elm Street\"", "link id=12 time=5 succ=13 parts=2 jtype=1 dir=15 angle=90",
+				"link id=13 time=30 succ=14", "link id=14 time=10 succ=15 missing=1", "link id=15 time=5 jtype=5 dir=13",
+				"destination link=15 pos=50 side=right");
+
+			Instruction inst = Routes.build(repository, 1, 0);
+			Assert.Equal(new List<int> { 1 }, icons(inst));
+			Assert.Equal(12, inst.m_numCoveredLinks);
+		}
+
 		[Theory]
 		[InlineData(5, 90, false, 2)]
 		[InlineData(5, 110, false, 1)]

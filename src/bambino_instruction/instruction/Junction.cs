@@ -301,6 +301,7 @@ namespace bambino.instruction {
                 bool res = (InstUtil.getLogicNameSegID(m_lastParticipentLink, m_repository) == Int32.MinValue);
                 if (res) {
                     retStat = ST_ERR;
+                    reset();
                 }
             }
 
