@@ -116,7 +116,7 @@ namespace bambino.tests
 			Assert.Equal(0, builder.evaluateAction(warning, Routes.at(repository, 1, 0), Program.CAR_SPEED, false)[0]);
 			Assert.Equal(1, builder.evaluateAction(warning, Routes.at(repository, 1, 100), Program.CAR_SPEED, false)[0]);
 			Assert.Equal(new[] { 0, int.MaxValue }, builder.evaluateAction(warning, Routes.at(repository, 2, 1), Program.CAR_SPEED, false));
-			Assert.Contains("start-end:400-0", InstUtil.getTimingDebugString("test", Routes.at(repository, 1, 100), warning,
+			Assert.Contains("start-end:400-0,calculated ranges:390-0,", InstUtil.getTimingDebugString("test", Routes.at(repository, 1, 100), warning,
 				Program.CAR_SPEED, new AppServices(), 0, 0, 0, false));
 		}
 

@@ -1448,7 +1448,7 @@ namespace bambino.instruction
 		{
 			int juncDistToDest = action.m_juncDistToDest;
 			int rangeStart = calcStartRange(action, speed, appServices, soundTimingZeroLine, isPedestrian) - juncDistToDest;
-			int rangeEnd = calcEndRange(action, speed, rangeStart, appServices, soundTimingZeroLine, isPedestrian) - juncDistToDest;
+			int rangeEnd = calcEndRange(action, speed, rangeStart + juncDistToDest, appServices, soundTimingZeroLine, isPedestrian) - juncDistToDest;
 			String rangesDebug = ",calculated ranges:" + rangeStart + "-" 
 							+ rangeEnd;
 			String ret = "InstructionBuilder: " + prefix
