@@ -70,6 +70,7 @@ namespace bambino.tests
 		[Theory]
 		[InlineData(29, 300, "Elm Street", "Oak Street", 0, "In 300 m, at the end of the path, walk right onto Elm Street")]
 		[InlineData(13, 20, "", "", 0, "At the roundabout, walk right")]
+		[InlineData(12, 20, "", "", 0, "At the roundabout, walk left")]
 		[InlineData(26, 400, "", "", 1, "In 0.2 mi, continue left")]
 		public void pedestrianScreenTexts(int iconCode, int dist, string next, string curr, int units, string expected)
 		{

@@ -1565,7 +1565,7 @@ namespace bambino.instruction
 				break;
 			case 12:
 				command = RA;
-				subcommand = STRAIGHT;
+				subcommand = LEFT;
 				break;
 			case 21:
 				command = TURN;
