@@ -72,6 +72,14 @@ namespace bambino.tests
 			LCResult lost = Routes.at(repository, 1, 10);
 			lost.m_status = 0;
 			Assert.False(builder.isInstructionValid(lost, inst));
+
+			// the extra distance after the turn runs into an 18 m link whose next one holds the destination
+			repository = Routes.route("segment id=1 points=0,0;0,400", "segment id=2 points=0,400;-18,400",
+				"segment id=3 points=-18,400;-22,400", "name seg=2 type=STREET_NAME text=\"Elm Street\"",
+				"link id=1 time=40 succ=2 parts=2 jtype=1 dir=14 angle=90", "link id=2 time=2 succ=3",
+				"link id=3 time=1 jtype=5 dir=13", "destination link=3 pos=2 side=right");
+			inst = Routes.build(repository, 1, 0, allowComposite: false);
+			Assert.True(builder.isInstructionValid(Routes.at(repository, 2, 17), inst));
 		}
 
 		[Fact]

@@ -609,6 +609,7 @@ namespace bambino.instruction {
                     lastLinkID = m_repository.getNextLink(lastLinkID);
 
                     if (isDestination(lastLinkID,0)) {
+                        isLastSegAvailable = false;
                         break;
                     }
 
