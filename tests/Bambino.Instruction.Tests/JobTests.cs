@@ -30,6 +30,7 @@ namespace bambino.tests
 			MapActionData map = Routes.actions(inst, Action.MAP)[0].m_maData;
 			Assert.Equal(new[] { 0, 400, 0 }, new[] { map.m_xPivot, map.m_yPivot, map.m_mapAngle });
 			Assert.Equal(new[] { 1, 2 }, map.m_links.ConvertAll(link => link.m_linkID));
+			Assert.Equal(400 - InstConf.STREET_MAP_MARGIN_DISTANCE, map.m_links[0].m_mapStart);
 			Assert.Equal(20, inst.m_distOnLastCoveredLink);
 		}
 

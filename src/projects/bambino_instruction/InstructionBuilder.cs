@@ -1393,7 +1393,7 @@ namespace bambino.instruction
 			else
 			{
 				int pLinkIndex = junction.m_coveredLinksList.indexOfLinkInArray(junction.m_firstParticipentLink.m_linkID);
-				if (pLinkIndex > 0)
+				if (pLinkIndex >= 0)
 				{
 					int cLinkIndex = pLinkIndex;
 					int cLinkID = junction.m_coveredLinksList.m_linksIDsArr[cLinkIndex];
