@@ -26,7 +26,7 @@ namespace bambino.tests
 			Assert.Equal("Elm Street", Routes.actions(inst, Action.TEXT)[0].m_textMsg);
 			Assert.Equal(new[] { "300: [IN_300_METERS TURN_LEFT]", "40: [TURN_LEFT]" }, Routes.sounds(inst));
 			Action now = Routes.actions(inst, Action.SOUND)[1];
-			Assert.Equal(60, now.m_soundPlayTime);
+			Assert.Equal(600, now.m_soundPlayTime);
 			MapActionData map = Routes.actions(inst, Action.MAP)[0].m_maData;
 			Assert.Equal(new[] { 0, 400, 0 }, new[] { map.m_xPivot, map.m_yPivot, map.m_mapAngle });
 			Assert.Equal(new[] { 1, 2 }, map.m_links.ConvertAll(link => link.m_linkID));
@@ -94,7 +94,8 @@ namespace bambino.tests
 			Assert.Equal(new[] { "[IN_300_METERS TURN_LEFT]", "[TURN_LEFT]", "[IN_500_METERS DESTINATION_IS ON_THE_LEFT]",
 				"[IN_300_METERS DESTINATION_IS ON_THE_LEFT]", "[DESTINATION_REACHED ON_THE_LEFT]", "arrived at the destination" },
 				Array.ConvertAll(said, line => line.Substring(Math.Max(0, line.IndexOf('['))).TrimEnd()));
-			Assert.InRange(int.Parse(said[0].Split(' ')[1]), 500 + 287, 500 + 300);
+			// said within a step (13 m) of where its 1.2 s at 13.9 m/s (16 m) end 300 m before the junction
+			Assert.InRange(int.Parse(said[0].Split(' ')[1]), 500 + 300 + 16 - 13, 500 + 300 + 16);
 		}
 
 		[Fact]

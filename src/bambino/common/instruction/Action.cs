@@ -40,7 +40,7 @@ namespace bambino.common.instruction
 		public int[] m_soundFiles = new int[10];
 		public int m_numSoundFiles;
 		public int m_priority;
-		/// <summary>tens of milliseconds, -1 where unknown</summary>
+		/// <summary>milliseconds, -1 where unknown</summary>
 		public int m_soundPlayTime = -1;
 		public int m_timeToPoint = -1;
 		public int m_refPointDist = -1;

@@ -1163,7 +1163,7 @@ namespace bambino.instruction
 			for (int i = 0; i < wordCount; i++)
 			{
 				int soundFile = action.m_soundFiles[i];
-				wordsTiming += appServices.getSoundDuration(soundFile); // sound durations are in tens of milliseconds
+				wordsTiming += appServices.getSoundDuration(soundFile) * 10; // sound durations are in tens of milliseconds
 			}
 			return wordsTiming;
 		}
@@ -1372,7 +1372,7 @@ namespace bambino.instruction
 					for (int j = 0; j < inst.m_actions[i].m_numSoundFiles; j++)
 					{
 						int soundFile = inst.m_actions[i].m_soundFiles[j];
-						wordsTiming += appServices.getSoundDuration(soundFile); // sound durations are in tens of milliseconds
+						wordsTiming += appServices.getSoundDuration(soundFile) * 10; // sound durations are in tens of milliseconds
 					}
 					inst.m_actions[i].m_soundPlayTime = wordsTiming;
 					//Taking advance into consideration if set.
