@@ -1650,11 +1650,7 @@ namespace bambino.instruction
 			int linkIDIndex = tempIndex;
 			int tDistance = 0;
 			int tLinkID = junction.m_coveredLinksList.m_linksIDsArr[linkIDIndex];
-			tDistance = m_repository.calcSegmentLength(tLinkID);
-			if (junction.m_junctionType == Junction.JUNC_DESTINATION)
-			{
-				tDistance = m_repository.checkDestinationPositionOnLink(tLinkID);
-			}
+			tDistance = junction.m_junctionType == Junction.JUNC_DESTINATION ? m_repository.checkDestinationPositionOnLink(tLinkID) : m_repository.calcSegmentLength(tLinkID);
 			while (tDistance < beforeDistance && linkIDIndex > 0)
 			{ // Maybe should change the loop structure...
 				linkIDIndex--;
