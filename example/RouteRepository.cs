@@ -64,7 +64,7 @@ namespace bambino.example
 						m_destLinkID = num(f, "link");
 						m_destPos = num(f, "pos");
 						m_destSide = f["side"] == "left" ? Junction.DESTINATION_IS_LEFT
-							: f["side"] == "right" ? Junction.DESTINATION_IS_RIGHT : Junction.DESTINATION_IS_UHEAD;
+							: f["side"] == "right" ? Junction.DESTINATION_IS_RIGHT : Junction.DESTINATION_IS_AHEAD;
 						break;
 				}
 			}

@@ -299,7 +299,7 @@ namespace bambino.instruction
 			}
 	
 			// Don't append names for destination junctions
-			if (junctionType != Junction.DESTINATION_JUNCTION)
+			if (junctionType != Junction.JT_DESTINATION)
 			{
 				// add primary and secondary names, direction not supported in voice files
 				if (firstSegName != null && firstSegName.m_nameOffset != -1)
@@ -369,7 +369,7 @@ namespace bambino.instruction
 		internal static int getNowDistance(Junction junction, bool isComposite, bool isPedestrian)
 		{
 			int nowDist = 0;
-			if (junction.m_junctionType == Junction.DESTINATION_JUNCTION)
+			if (junction.m_junctionType == Junction.JT_DESTINATION)
 			{
 				nowDist = InstConf.DESTINATION_NOW_DIST;
 			}
@@ -423,7 +423,7 @@ namespace bambino.instruction
 		internal static int getNowTime(Junction junction, bool isPedestrian)
 		{
 			int nowTime = 0;
-			if (junction.m_junctionType == Junction.DESTINATION_JUNCTION)
+			if (junction.m_junctionType == Junction.JT_DESTINATION)
 			{
 				nowTime = InstConf.DESTINATION_NOW_TIME;
 			}
@@ -513,7 +513,7 @@ namespace bambino.instruction
 					break;
 			}
 			
-			if (junction.m_junctionType == Junction.ROUNDAND_JUNCTION)
+			if (junction.m_junctionType == Junction.JT_ROUNDABOUT)
 			{
 				nowMapDist = nowMapDist * 2 / 3;
 			}
@@ -532,7 +532,7 @@ namespace bambino.instruction
 		internal static bool isHighwayBifurcation(Junction junction)
 		{
 			bool isHighwayBifurcation = false;
-			if (junction.m_junctionType == Junction.BIFURCATION_JUNCTION)
+			if (junction.m_junctionType == Junction.JT_BIFURCATION)
 			{
 				if (junction.m_roadTypes == 4
 						|| junction.m_roadTypes == 3
@@ -671,7 +671,7 @@ namespace bambino.instruction
 			
 			int arrayCode = createKey(isPedestrian, junctionType, roadType, junctionDirection, raExitNumber, isComposite);
 	
-			if (junctionType == Junction.DESTINATION_JUNCTION)
+			if (junctionType == Junction.JT_DESTINATION)
 			{
 				if (distanceCode == 1 && !isComposite)
 				{
@@ -680,7 +680,7 @@ namespace bambino.instruction
 						case Junction.DESTINATION_IS_RIGHT:
 							temporalKey |= 0x20000000;
 							break;
-						case Junction.DESTINATION_IS_UHEAD:
+						case Junction.DESTINATION_IS_AHEAD:
 							temporalKey |= 0x30000000;
 							break;
 						case Junction.DESTINATION_IS_LEFT:
@@ -696,7 +696,7 @@ namespace bambino.instruction
 						case Junction.DESTINATION_IS_RIGHT:
 							temporalKey |= 0x50000000;
 							break;
-						case Junction.DESTINATION_IS_UHEAD:
+						case Junction.DESTINATION_IS_AHEAD:
 							temporalKey |= 0x60000000;
 							break;
 						case Junction.DESTINATION_IS_LEFT:
@@ -742,7 +742,7 @@ namespace bambino.instruction
 				case 4: 
 					key |= CASE4;
 					break;
-				case Junction.DESTINATION_JUNCTION: 
+				case Junction.JT_DESTINATION: 
 					localIsComposite = false; // temporarily disable composite
 					key |= CASE6;
 					break;

@@ -222,9 +222,9 @@ namespace bambino.instruction
 		public virtual int getInstructionState(int retVal)
 		{
 			int ret = -1;
-			if (retVal == Junction.DOS_JUNCTION_FOUND || retVal == -4)
+			if (retVal == Junction.ST_CREATED || retVal == -4)
 			{
-				ret = Junction.DOS_JUNCTION_FOUND;
+				ret = Junction.ST_CREATED;
 			}
 			else
 			{
@@ -255,12 +255,12 @@ namespace bambino.instruction
 
 			m_nDestinationSide = destinationSide[0];
 
-			if (ret == Junction.DOS_INFO_UNAVAILABLE)
+			if (ret == Junction.ST_NO_DATA_ROLLING)
 			{
 				createDummyInst(emptyInst, junction, pool, actionsInfoStruct);
 
 			}
-			else if (ret == Junction.DOS_JUNCTION_FOUND)
+			else if (ret == Junction.ST_CREATED)
 			{
 				totNumCoveredLinks += junction.m_coveredLinksList.m_numActualLinks;
 				emptyInst.m_lastParticipantLinkID = junction_Renamed.m_lastParticipentLink.m_linkID;
@@ -270,7 +270,7 @@ namespace bambino.instruction
 				{
 					//----------------- Composites ------------------------//
 					// consecutive junctions in close proximity are composite
-					if (allowComposite && junction.m_junctionType != Junction.JUNC_DESTINATION)
+					if (allowComposite && junction.m_junctionType != Junction.JT_DESTINATION)
 					{
 						bool hasNext = false;
 
@@ -292,7 +292,7 @@ namespace bambino.instruction
 							ret1 = junction_Renamed.scanAndCreate(linkID, 0, scanRange, m_useRollingRoute, destinationSide);
 							m_nDestinationSide = destinationSide[0];
 
-							hasNext = (ret1 == Junction.DOS_JUNCTION_FOUND);
+							hasNext = (ret1 == Junction.ST_CREATED);
 
 							if (hasNext)
 							{
@@ -308,18 +308,18 @@ namespace bambino.instruction
 									totNumJunctions++;
 								}
 							}
-						} while (hasNext && (totNumJunctions < bambino.common.instruction.Instruction.MAX_NUM_COMPOSITE_JUNCTIONS && junction_Renamed.m_junctionType != Junction.JUNC_DESTINATION));
+						} while (hasNext && (totNumJunctions < bambino.common.instruction.Instruction.MAX_NUM_COMPOSITE_JUNCTIONS && junction_Renamed.m_junctionType != Junction.JT_DESTINATION));
 					}
 				}
 
-				if (ret1 == Junction.DOS_INFO_UNAVAILABLE)
+				if (ret1 == Junction.ST_NO_DATA_ROLLING)
 				{
 					createDummyInst(emptyInst, junction, pool, actionsInfoStruct);
 				}
 				else
 				{
 					Junction lastInstJunc = getInstLastJunction(junction);
-					if (lastInstJunc.m_junctionType != Junction.JUNC_DESTINATION)
+					if (lastInstJunc.m_junctionType != Junction.JT_DESTINATION)
 					{
 						if (InstUtil.isHighwayBifurcation(lastInstJunc))
 						{
@@ -433,13 +433,13 @@ namespace bambino.instruction
 
 			int turnsSumAbs = (firstJunc.m_junctionAngle + secJunc.m_junctionAngle) % 360;
 
-			if (firstJunc.m_junctionType == Junction.JUNC_LEFT || firstJunc.m_junctionType == Junction.JUNC_RIGHT)
+			if (firstJunc.m_junctionType == Junction.JT_NORMAL || firstJunc.m_junctionType == Junction.JT_T_JUNCTION)
 			{
-				if (secJunc.m_junctionType == Junction.JUNC_LEFT || secJunc.m_junctionType == Junction.JUNC_RIGHT)
+				if (secJunc.m_junctionType == Junction.JT_NORMAL || secJunc.m_junctionType == Junction.JT_T_JUNCTION)
 				{
 					if (firstJunc.m_direction == secJunc.m_direction)
 					{
-						if ((firstJunc.m_direction == Junction.JUNC_FORWARD_LEFT && isRightDriveSide) || (firstJunc.m_direction == Junction.JUNC_FORWARD_RIGHT && !isRightDriveSide))
+						if ((firstJunc.m_direction == Junction.LEFT && isRightDriveSide) || (firstJunc.m_direction == Junction.RIGHT && !isRightDriveSide))
 						{
 							if (firstJunc.m_junctionDistance - secJunc.m_junctionDistance < confusingDist && firstJunc.m_isValid && secJunc.m_isValid && turnsSumAbs >= 180 - InstConf.U_TURN_ANGLE_MARGIN && turnsSumAbs <= 180 + InstConf.U_TURN_ANGLE_MARGIN && secJunc.m_secureDistance >= secJunc.m_startCoverageDistance)
 							{
@@ -747,7 +747,7 @@ namespace bambino.instruction
 
 			if ((actionMask & Instruction.NT_TOWARDS_ROUTE) != 0)
 			{
-				if (currJunc.m_roadTypes == Junction.JUNCTION_H2N)
+				if (currJunc.m_roadTypes == Junction.RT_HIGHWAY_TO_NORMAL)
 				{
 					if (actionsInfo.m_soundExitName != null)
 					{
@@ -1033,13 +1033,13 @@ namespace bambino.instruction
 
 		private int handleSoundsAction(bambino.common.instruction.Instruction inst, int actionIndex, bool isMetric, InstActionsInfo actionsInfo, bool isCurrJuncFirst, int startCoverageDist, int numJunctions, Junction iterJunc, bool pedestrian)
 		{
-			if (iterJunc.m_visibilityLevel >= Junction.VL_DUMMY)
+			if (iterJunc.m_visibilityLevel >= Junction.JV_LOW)
 			{
 				int allowedRangeStart = startCoverageDist;
 				int allowedRangeEnd = iterJunc.m_junctionDistance;
 
 				//no coverage before unknown junctions - allowing to play up to junction distance
-				if (iterJunc.m_junctionType == Junction.JUNC_DESTINATION)
+				if (iterJunc.m_junctionType == Junction.JT_DESTINATION)
 				{
 					allowedRangeEnd = int.MinValue;
 				}
@@ -1065,7 +1065,7 @@ namespace bambino.instruction
 
 				if (!pedestrian)
 				{
-					if (iterJunc.m_visibilityLevel >= Junction.VL_FULL_FOR_WARNING)
+					if (iterJunc.m_visibilityLevel >= Junction.JV_NORMAL)
 					{
 						actionIndex = addWarningSounds(pedestrian, iterJunc, inst, actionIndex, isMetric, actionsInfo, coverageBeforeJunction);
 					}
@@ -1132,7 +1132,7 @@ namespace bambino.instruction
 			actionIndex++;
 
 			//add road change text action
-			if (juncType == Junction.JUNC_DESTINATION)
+			if (juncType == Junction.JT_DESTINATION)
 			{
 				ensureInstCapacity(inst, actionIndex + 1);
 				//distance can't be negative
@@ -1169,9 +1169,9 @@ namespace bambino.instruction
 
 			int roadType = junction.m_roadTypes;
 
-			if (roadType == Junction.JUNCTION_H2H && !junction.m_hasRoadChanged)
+			if (roadType == Junction.RT_HIGHWAY_TO_HIGHWAY && !junction.m_hasRoadChanged)
 			{
-				roadType = Junction.JUNCTION_NOT2NOT;
+				roadType = Junction.RT_NORMAL_TO_NORMAL;
 			}
 
 			int junctionType_Renamed = junction.m_junctionType;
@@ -1188,7 +1188,7 @@ namespace bambino.instruction
 			int direction = junction.m_direction;
 			int exitNumber = -1;
 
-			if (junctionType_Renamed == Junction.JUNC_ROUNDABOUT)
+			if (junctionType_Renamed == Junction.JT_ROUNDABOUT)
 			{
 				exitNumber = junction.m_direction;
 				direction = junction.getRoundaboutDirection();
@@ -1272,7 +1272,7 @@ namespace bambino.instruction
 				actionIndex++;
 			}
 				// Add Prepare sound depends on range
-			else if (coverageBeforeJunction >= minDist * InstConf.PREPARE_SOUND_DIST_PERCENTAGE / 100 && junction.m_junctionType != Junction.JUNC_DESTINATION && junction.m_direction != 16)
+			else if (coverageBeforeJunction >= minDist * InstConf.PREPARE_SOUND_DIST_PERCENTAGE / 100 && junction.m_junctionType != Junction.JT_DESTINATION && junction.m_direction != 16)
 			{
 				int diff = minDist * InstConf.PREPARE_SOUND_DIST_PERCENTAGE / 100;
 				int endPosition = junction.m_junctionDistance + diff;
@@ -1372,7 +1372,7 @@ namespace bambino.instruction
 			bool isRoundaboutNotIsForward = false;
 			int sizeOfMapRect = InstUtil.getMapMargins(junction);
 
-			if (junction.m_junctionType == Junction.JUNC_DESTINATION)
+			if (junction.m_junctionType == Junction.JT_DESTINATION)
 			{
 				int segLength = m_repository.calcSegmentLength(junction.m_firstParticipentLink.m_linkID);
 				int destPosOnSeg = m_repository.checkDestinationPositionOnLink(junction.m_firstParticipentLink.m_linkID);
@@ -1431,7 +1431,7 @@ namespace bambino.instruction
 							m_linksToMap.addElement(j.m_coveredLinksList.m_linksIDsArr[k]);
 						}
 
-						if (j.m_junctionType == Junction.JUNC_DESTINATION)
+						if (j.m_junctionType == Junction.JT_DESTINATION)
 						{
 							int destPosOnSeg = m_repository.checkDestinationPositionOnLink(j.m_firstParticipentLink.m_linkID);
 							ret[1] = destPosOnSeg + sizeOfMapRect;
@@ -1530,7 +1530,7 @@ namespace bambino.instruction
 
 			for (Junction j = junction; j != null && j.m_isValid; j = j.m_nextJunction)
 			{
-				if (j.m_junctionType == Junction.JUNC_ROUNDABOUT)
+				if (j.m_junctionType == Junction.JT_ROUNDABOUT)
 				{
 					calcAdditionalRoundaboutLinksToMap(j, maData, pool);
 				}
@@ -1567,7 +1567,7 @@ namespace bambino.instruction
 
 		private void calcAdditionalRoundaboutLinksToMap(Junction junction, MapActionData maData, Pool pool)
 		{
-			if (junction.m_junctionType != Junction.JUNC_ROUNDABOUT)
+			if (junction.m_junctionType != Junction.JT_ROUNDABOUT)
 			{
 				return;
 			}
@@ -1650,7 +1650,7 @@ namespace bambino.instruction
 			int linkIDIndex = tempIndex;
 			int tDistance = 0;
 			int tLinkID = junction.m_coveredLinksList.m_linksIDsArr[linkIDIndex];
-			tDistance = junction.m_junctionType == Junction.JUNC_DESTINATION ? m_repository.checkDestinationPositionOnLink(tLinkID) : m_repository.calcSegmentLength(tLinkID);
+			tDistance = junction.m_junctionType == Junction.JT_DESTINATION ? m_repository.checkDestinationPositionOnLink(tLinkID) : m_repository.calcSegmentLength(tLinkID);
 			while (tDistance < beforeDistance && linkIDIndex > 0)
 			{ // Maybe should change the loop structure...
 				linkIDIndex--;
@@ -1660,7 +1660,7 @@ namespace bambino.instruction
 			ret[0] = tLinkID;
 			ret[1] = tDistance - beforeDistance;
 
-			if (junction.m_junctionType == Junction.JUNC_DESTINATION)
+			if (junction.m_junctionType == Junction.JT_DESTINATION)
 			{
 				int destPosOnSeg = m_repository.checkDestinationPositionOnLink(junction.m_firstParticipentLink.m_linkID);
 				ret[2] = junction.m_firstParticipentLink.m_linkID;
@@ -1676,7 +1676,7 @@ namespace bambino.instruction
 				for (; j != null && j.m_isValid; j = j.m_nextJunction)
 				{
 					tLastLinkID = j.m_lastParticipentLink.m_linkID;
-					if (j.m_junctionType == Junction.JUNC_DESTINATION)
+					if (j.m_junctionType == Junction.JT_DESTINATION)
 					{
 						isRoundaboutNotIsForward = true;
 					}
@@ -1737,7 +1737,7 @@ namespace bambino.instruction
 			{
 				int xSegPivot = 0;
 				int ySegPivot = 0;
-				if (j.m_junctionType == Junction.JUNC_DESTINATION)
+				if (j.m_junctionType == Junction.JT_DESTINATION)
 				{
 					int destLink = j.m_firstParticipentLink.m_linkID;
 					if (m_repository.fillSegment(destLink, workingSeg) == Segment.SUCCESS)
@@ -1759,7 +1759,7 @@ namespace bambino.instruction
 					}
 				}
 
-				if (j.m_junctionType == Junction.JUNC_ROUNDABOUT)
+				if (j.m_junctionType == Junction.JT_ROUNDABOUT)
 				{
 					int junctionPointsCount = 0;
 					int tLinkID;
@@ -2014,9 +2014,9 @@ namespace bambino.instruction
 					emptyInstruction = new bambino.common.instruction.Instruction();
 					lastLink = m_linkPool.getLink();
 
-					result = Junction.DOS_JUNCTION_FOUND;
+					result = Junction.ST_CREATED;
 
-					while (result == Junction.DOS_JUNCTION_FOUND)
+					while (result == Junction.ST_CREATED)
 					{
 						nextInstruction = new bambino.common.instruction.Instruction();
 
@@ -2027,7 +2027,7 @@ namespace bambino.instruction
 							break;
 						}
 
-						if (result == Junction.DOS_JUNCTION_FOUND)
+						if (result == Junction.ST_CREATED)
 						{
 							instructions.Add(nextInstruction);
 						}
@@ -2110,7 +2110,7 @@ namespace bambino.instruction
 					int distToDest = junc.m_startCoverageDistance;
 					distToDest = distToDest < InstConf.MIN_DIST_TO_DEST ? InstConf.MIN_DIST_TO_DEST : distToDest;
 
-					int raExitNumber = junc.m_junctionType == Junction.JUNC_ROUNDABOUT ? junc.m_direction : -1;
+					int raExitNumber = junc.m_junctionType == Junction.JT_ROUNDABOUT ? junc.m_direction : -1;
 
 					addMapIconAction(emptyInst, iconCode, distToDest, actionIndex, raExitNumber, junc.m_junctionDistance);
 					actionIndex++;
@@ -2153,7 +2153,7 @@ namespace bambino.instruction
 				tmpJunc = junction;
 				while (tmpJunc != null && tmpJunc.m_isValid)
 				{
-					if (tmpJunc.m_junctionType == Junction.JUNC_DESTINATION)
+					if (tmpJunc.m_junctionType == Junction.JT_DESTINATION)
 					{
 						actionIndex = addDestinationAction(emptyInst, actionIndex, tmpJunc.m_junctionDistance);
 
@@ -2194,17 +2194,17 @@ namespace bambino.instruction
 
 				switch (junc.m_roadTypes)
 				{
-					case Junction.JUNCTION_N2H:
+					case Junction.RT_NORMAL_TO_HIGHWAY:
 
 						calcActInfoN2HJct(actionMask, junc, actionsInfo, signLayerWorkSeg, streetLayerWorkSeg, pool);
 
 						break;
-					case Junction.JUNCTION_H2N:
+					case Junction.RT_HIGHWAY_TO_NORMAL:
 
 						calcActInfoH2NJct(actionMask, junc, actionsInfo, signLayerWorkSeg, streetLayerWorkSeg, pool);
 
 						break;
-					case Junction.JUNCTION_H2H:
+					case Junction.RT_HIGHWAY_TO_HIGHWAY:
 
 						calcActInfoH2HJct(actionMask, junc, actionsInfo, signLayerWorkSeg, streetLayerWorkSeg, pool);
 
@@ -2476,7 +2476,7 @@ namespace bambino.instruction
 			}
 
 			actionsInfo.m_soundStayingOnSameRoadName = false;
-			if (currJunc.m_junctionType == Junction.JUNC_FORWARD)
+			if (currJunc.m_junctionType == Junction.JT_BIFURCATION)
 			{
 				actionsInfo.m_soundStayingOnSameRoadName = isStayingOnSameRoadName(actionsInfo, currJunc, pool);
 			}
@@ -2489,7 +2489,7 @@ namespace bambino.instruction
 				int firstNameType;
 				int secNameType;
 
-				if (InstUtil.isHighway(streetLayerWorkSeg) || currJunc.m_roadTypes == Junction.JUNCTION_H2H || currJunc.m_roadTypes == Junction.JUNCTION_N2H)
+				if (InstUtil.isHighway(streetLayerWorkSeg) || currJunc.m_roadTypes == Junction.RT_HIGHWAY_TO_HIGHWAY || currJunc.m_roadTypes == Junction.RT_NORMAL_TO_HIGHWAY)
 				{
 					firstNameType = Segment.NT_REGULAR1;
 					secNameType = Segment.NT_NUMBER;
@@ -2517,7 +2517,7 @@ namespace bambino.instruction
 
 			if ((actionMask & Instruction.NT_TOWARDS_ROUTE) != 0)
 			{
-				if (currJunc.m_roadTypes == Junction.JUNCTION_H2N)
+				if (currJunc.m_roadTypes == Junction.RT_HIGHWAY_TO_NORMAL)
 				{
 					if (actionsInfo.m_soundExitName != null)
 					{
@@ -2771,7 +2771,7 @@ namespace bambino.instruction
 
 			int type = junction.m_junctionType;
 
-			if (type == Junction.JUNC_LEFT || type == Junction.JUNC_RIGHT)
+			if (type == Junction.JT_NORMAL || type == Junction.JT_T_JUNCTION)
 			{
 				int shiftedDist = calcInstShiftedDistToDest(junction.m_firstParticipentLink);
 

@@ -14,21 +14,9 @@ namespace bambino.instruction {
                     ST_NO_DATA_ROLLING = -4;
         #endregion junction status
 
-        // second names of the status, types, road types, directions and visibility levels
-        public const int DOS_JUNCTION_FOUND = ST_CREATED,
-                    DOS_INFO_UNAVAILABLE = ST_NO_DATA_ROLLING;
-        public const int JUNC_DESTINATION = JT_DESTINATION, DESTINATION_JUNCTION = JT_DESTINATION,
-                    JUNC_ROUNDABOUT = JT_ROUNDABOUT, ROUNDAND_JUNCTION = JT_ROUNDABOUT,
-                    BIFURCATION_JUNCTION = JT_BIFURCATION, JUNC_FORWARD = JT_BIFURCATION,
-                    JUNC_LEFT = JT_NORMAL, JUNC_RIGHT = JT_T_JUNCTION;
-        public const int JUNC_FORWARD_LEFT = LEFT, JUNC_FORWARD_RIGHT = RIGHT;
-        public const int JUNCTION_NOT2NOT = RT_NORMAL_TO_NORMAL, JUNCTION_N2H = RT_NORMAL_TO_HIGHWAY,
-                    JUNCTION_H2N = RT_HIGHWAY_TO_NORMAL, JUNCTION_H2H = RT_HIGHWAY_TO_HIGHWAY;
-        internal const int VL_DUMMY = JV_LOW, VL_FULL_FOR_WARNING = JV_NORMAL;
-
         // destination side
         public const int DSID_NOT_CALCULATED_YET = 1,
-                    DESTINATION_IS_UHEAD = 2,
+                    DESTINATION_IS_AHEAD = 2,
                     DESTINATION_IS_RIGHT = 3,
                     DESTINATION_IS_LEFT = 4;
 
