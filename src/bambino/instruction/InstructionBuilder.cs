@@ -565,7 +565,7 @@ namespace bambino.instruction
 			{
 				name = signLayerWorkSeg.m_names[i];
 
-				if (isExit && name.m_type == Segment.NT_EXIT_NAME)
+				if (isExit && name.m_type == Segment.SegName.EXIT)
 				{
 					if ((actionMask & Instruction.NT_SOUND_EXIT) != 0)
 					{
@@ -603,9 +603,9 @@ namespace bambino.instruction
 				if (actionsInfo.m_soundExitName != null)
 				{
 					actionsInfo.m_shieldSegID = streetLayerWorkSeg.m_rID;
-					actionsInfo.m_shieldNameType = Segment.NT_EXIT_NAME;
+					actionsInfo.m_shieldNameType = Segment.SegName.EXIT;
 				}
-				else if (towardsRouteType != Segment.NT_ILLEGAL)
+				else if (towardsRouteType != Segment.SegName.ILLEGAL)
 				{
 					actionsInfo.m_shieldSegID = signLayerWorkSeg.m_rID;
 					actionsInfo.m_shieldNameType = towardsRouteType;
@@ -662,7 +662,7 @@ namespace bambino.instruction
 
 			if ((actionMask & Instruction.NT_TEXT) != 0)
 			{
-				if (towardsRouteType != Segment.NT_ILLEGAL || towardsTextType != Segment.NT_ILLEGAL)
+				if (towardsRouteType != Segment.SegName.ILLEGAL || towardsTextType != Segment.SegName.ILLEGAL)
 				{
 					actionsInfo.m_textTowardsNames = getAllTowardsNamesAsString(sbTowardsRoute, sbTowardsText);
 				}
@@ -672,7 +672,7 @@ namespace bambino.instruction
 				if (actionsInfo.m_soundExitName != null)
 				{
 					actionsInfo.m_shieldSegID = streetLayerWorkSeg.m_rID;
-					actionsInfo.m_shieldNameType = Segment.NT_EXIT_NAME;
+					actionsInfo.m_shieldNameType = Segment.SegName.EXIT;
 				}
 			}
 		}
@@ -739,7 +739,7 @@ namespace bambino.instruction
 
 			if ((actionMask & Instruction.NT_TEXT) != 0)
 			{
-				if (towardsRouteType != Segment.NT_ILLEGAL || towardsTextType != Segment.NT_ILLEGAL)
+				if (towardsRouteType != Segment.SegName.ILLEGAL || towardsTextType != Segment.SegName.ILLEGAL)
 				{
 					actionsInfo.m_textTowardsNames = getAllTowardsNamesAsString(sbTowardsRoute, sbTowardsText);
 				}
@@ -752,7 +752,7 @@ namespace bambino.instruction
 					if (actionsInfo.m_soundExitName != null)
 					{
 						actionsInfo.m_shieldSegID = streetLayerWorkSeg.m_rID;
-						actionsInfo.m_shieldNameType = Segment.NT_EXIT_NAME;
+						actionsInfo.m_shieldNameType = Segment.SegName.EXIT;
 					}
 					else
 					{
@@ -821,62 +821,62 @@ namespace bambino.instruction
 			{
 				switch (seg.m_names[i].m_type)
 				{
-					case Segment.NT_BRANCH_ROUTE:
+					case Segment.SegName.BRANCH_ROUTE:
 
 						ret |= NT_BRANCH_ROUTE;
 
 						break;
-					case Segment.NT_BRANCH_ROUTE_POS:
+					case Segment.SegName.BRANCH_ROUTE_POS:
 
 						ret |= NT_BRANCH_ROUTE_POS;
 
 						break;
-					case Segment.NT_BRANCH_ROUTE_NEG:
+					case Segment.SegName.BRANCH_ROUTE_NEG:
 
 						ret |= NT_BRANCH_ROUTE_NEG;
 
 						break;
-					case Segment.NT_BRANCH_TEXT:
+					case Segment.SegName.BRANCH_TEXT:
 
 						ret |= NT_BRANCH_TEXT;
 
 						break;
-					case Segment.NT_BRANCH_TEXT_POS:
+					case Segment.SegName.BRANCH_TEXT_POS:
 
 						ret |= NT_BRANCH_TEXT_POS;
 
 						break;
-					case Segment.NT_BRANCH_TEXT_NEG:
+					case Segment.SegName.BRANCH_TEXT_NEG:
 
 						ret |= NT_BRANCH_TEXT_NEG;
 
 						break;
-					case Segment.NT_TOWARDS_ROUTE:
+					case Segment.SegName.TOWARDS_ROUTE:
 
 						ret |= NT_TOWARDS_ROUTE;
 
 						break;
-					case Segment.NT_TOWARDS_ROUTE_POS:
+					case Segment.SegName.TOWARDS_ROUTE_POS:
 
 						ret |= NT_TOWARDS_ROUTE_POS;
 
 						break;
-					case Segment.NT_TOWARDS_ROUTE_NEG:
+					case Segment.SegName.TOWARDS_ROUTE_NEG:
 
 						ret |= NT_TOWARDS_ROUTE_NEG;
 
 						break;
-					case Segment.NT_TOWARDS_TEXT:
+					case Segment.SegName.TOWARDS_TEXT:
 
 						ret |= NT_TOWARDS_TEXT;
 
 						break;
-					case Segment.NT_TOWARDS_TEXT_POS:
+					case Segment.SegName.TOWARDS_TEXT_POS:
 
 						ret |= NT_TOWARDS_TEXT_POS;
 
 						break;
-					case Segment.NT_TOWARDS_TEXT_NEG:
+					case Segment.SegName.TOWARDS_TEXT_NEG:
 
 						ret |= NT_TOWARDS_TEXT_NEG;
 
@@ -895,28 +895,28 @@ namespace bambino.instruction
 		/// <param name="isPositive">
 		/// </param>
 		/// <returns> the chosen name type.
-		/// will be Segment.NT_ILLEGAL if there is no branch name on the mask.
+		/// will be Segment.SegName.ILLEGAL if there is no branch name on the mask.
 		/// </returns>
 		private int chooseBranchRouteType(int namesTypesMask, bool isPositive)
 		{
-			int ret = Segment.NT_ILLEGAL;
+			int ret = Segment.SegName.ILLEGAL;
 
 			if ((namesTypesMask & NT_BRANCH_ROUTE) != 0)
 			{
-				ret = Segment.NT_BRANCH_ROUTE;
+				ret = Segment.SegName.BRANCH_ROUTE;
 			}
 			else if (isPositive)
 			{
 				if ((namesTypesMask & NT_BRANCH_ROUTE_POS) != 0)
 				{
-					ret = Segment.NT_BRANCH_ROUTE_POS;
+					ret = Segment.SegName.BRANCH_ROUTE_POS;
 				}
 			}
 			else
 			{
 				if ((namesTypesMask & NT_BRANCH_ROUTE_NEG) != 0)
 				{
-					ret = Segment.NT_BRANCH_ROUTE_NEG;
+					ret = Segment.SegName.BRANCH_ROUTE_NEG;
 				}
 			}
 
@@ -931,28 +931,28 @@ namespace bambino.instruction
 		/// <param name="isPositive">
 		/// </param>
 		/// <returns> the chosen name type.
-		/// will be Segment.NT_ILLEGAL if there is no branch name on the mask.
+		/// will be Segment.SegName.ILLEGAL if there is no branch name on the mask.
 		/// </returns>
 		private int chooseBranchTextType(int namesTypesMask, bool isPositive)
 		{
-			int ret = Segment.NT_ILLEGAL;
+			int ret = Segment.SegName.ILLEGAL;
 
 			if ((namesTypesMask & NT_BRANCH_TEXT) != 0)
 			{
-				ret = Segment.NT_BRANCH_TEXT;
+				ret = Segment.SegName.BRANCH_TEXT;
 			}
 			else if (isPositive)
 			{
 				if ((namesTypesMask & NT_BRANCH_TEXT_POS) != 0)
 				{
-					ret = Segment.NT_BRANCH_TEXT_POS;
+					ret = Segment.SegName.BRANCH_TEXT_POS;
 				}
 			}
 			else
 			{
 				if ((namesTypesMask & NT_BRANCH_TEXT_NEG) != 0)
 				{
-					ret = Segment.NT_BRANCH_TEXT_NEG;
+					ret = Segment.SegName.BRANCH_TEXT_NEG;
 				}
 			}
 
@@ -967,28 +967,28 @@ namespace bambino.instruction
 		/// <param name="isPositive">
 		/// </param>
 		/// <returns> the chosen name type.
-		/// will be Segment.NT_ILLEGAL if there is no towards route on the mask.
+		/// will be Segment.SegName.ILLEGAL if there is no towards route on the mask.
 		/// </returns>
 		private int chooseTowardsRouteType(int namesTypesMask, bool isPositive)
 		{
-			int ret = Segment.NT_ILLEGAL;
+			int ret = Segment.SegName.ILLEGAL;
 
 			if ((namesTypesMask & NT_TOWARDS_ROUTE) != 0)
 			{
-				ret = Segment.NT_TOWARDS_ROUTE;
+				ret = Segment.SegName.TOWARDS_ROUTE;
 			}
 			else if (isPositive)
 			{
 				if ((namesTypesMask & NT_TOWARDS_ROUTE_POS) != 0)
 				{
-					ret = Segment.NT_TOWARDS_ROUTE_POS;
+					ret = Segment.SegName.TOWARDS_ROUTE_POS;
 				}
 			}
 			else
 			{
 				if ((namesTypesMask & NT_TOWARDS_ROUTE_NEG) != 0)
 				{
-					ret = Segment.NT_TOWARDS_ROUTE_NEG;
+					ret = Segment.SegName.TOWARDS_ROUTE_NEG;
 				}
 			}
 
@@ -1003,28 +1003,28 @@ namespace bambino.instruction
 		/// <param name="isPositive">
 		/// </param>
 		/// <returns> the chosen name type.
-		/// will be Segment.NT_ILLEGAL if there is no towards text on the mask.
+		/// will be Segment.SegName.ILLEGAL if there is no towards text on the mask.
 		/// </returns>
 		private int chooseTowardsTextType(int namesTypesMask, bool isPositive)
 		{
-			int ret = Segment.NT_ILLEGAL;
+			int ret = Segment.SegName.ILLEGAL;
 
 			if ((namesTypesMask & NT_TOWARDS_TEXT) != 0)
 			{
-				ret = Segment.NT_TOWARDS_TEXT;
+				ret = Segment.SegName.TOWARDS_TEXT;
 			}
 			else if (isPositive)
 			{
 				if ((namesTypesMask & NT_TOWARDS_TEXT_POS) != 0)
 				{
-					ret = Segment.NT_TOWARDS_TEXT_POS;
+					ret = Segment.SegName.TOWARDS_TEXT_POS;
 				}
 			}
 			else
 			{
 				if ((namesTypesMask & NT_TOWARDS_TEXT_NEG) != 0)
 				{
-					ret = Segment.NT_TOWARDS_TEXT_NEG;
+					ret = Segment.SegName.TOWARDS_TEXT_NEG;
 				}
 			}
 
@@ -1311,7 +1311,7 @@ namespace bambino.instruction
 				shieldAction.m_distToDest = distToDest;
 				shieldAction.m_juncDistToDest = juncDistToDest;
 				shieldAction.m_shieldSegID = Segment.EID_DEFAULT;
-				shieldAction.m_shieldNameType = Segment.NT_ILLEGAL;
+				shieldAction.m_shieldNameType = Segment.SegName.ILLEGAL;
 				inst.m_numActions++;
 				actionIndex++;
 			}
@@ -2361,7 +2361,7 @@ namespace bambino.instruction
 		{
 			if ((actionMask & Instruction.NT_SOUND_EXIT) != 0)
 			{
-				Segment.SegName name = streetLayerWorkSeg.getName(Segment.NT_EXIT_NAME);
+				Segment.SegName name = streetLayerWorkSeg.getName(Segment.SegName.EXIT);
 				if (name != null && name.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET)
 				{
 					actionsInfo.m_soundExitName = name;
@@ -2382,15 +2382,15 @@ namespace bambino.instruction
 				int towardsRouteType = chooseTowardsRouteType(nameTypesMask, isForward);
 				int towardsTextType = chooseTowardsTextType(nameTypesMask, isForward);
 
-				if (branchRouteType != Segment.NT_ILLEGAL)
+				if (branchRouteType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedBranchRoute(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, branchRouteType, towardsRouteType, towardsTextType, currJunc, true);
 				}
-				else if (branchTextType != Segment.NT_ILLEGAL)
+				else if (branchTextType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedBranchText(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, branchTextType, towardsRouteType, towardsTextType, true);
 				}
-				else if (towardsRouteType != Segment.NT_ILLEGAL || towardsTextType != Segment.NT_ILLEGAL)
+				else if (towardsRouteType != Segment.SegName.ILLEGAL || towardsTextType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedTowards(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, towardsRouteType, towardsTextType, true);
 				}
@@ -2414,15 +2414,15 @@ namespace bambino.instruction
 				int towardsRouteType = chooseTowardsRouteType(nameTypesMask, isForward);
 				int towardsTextType = chooseTowardsTextType(nameTypesMask, isForward);
 
-				if (branchTextType != Segment.NT_ILLEGAL)
+				if (branchTextType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedBranchText(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, branchTextType, towardsRouteType, towardsTextType, true);
 				}
-				else if (branchRouteType != Segment.NT_ILLEGAL)
+				else if (branchRouteType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedBranchRoute(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, branchRouteType, towardsRouteType, towardsTextType, currJunc, true);
 				}
-				else if (towardsRouteType != Segment.NT_ILLEGAL || towardsTextType != Segment.NT_ILLEGAL)
+				else if (towardsRouteType != Segment.SegName.ILLEGAL || towardsTextType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedTowards(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, towardsRouteType, towardsTextType, true);
 				}
@@ -2446,15 +2446,15 @@ namespace bambino.instruction
 				int towardsRouteType = chooseTowardsRouteType(nameTypesMask, isForward);
 				int towardsTextType = chooseTowardsTextType(nameTypesMask, isForward);
 
-				if (branchRouteType != Segment.NT_ILLEGAL)
+				if (branchRouteType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedBranchRoute(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, branchRouteType, towardsRouteType, towardsTextType, currJunc, false);
 				}
-				else if (branchTextType != Segment.NT_ILLEGAL)
+				else if (branchTextType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedBranchText(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, branchTextType, towardsRouteType, towardsTextType, false);
 				}
-				else if (towardsRouteType != Segment.NT_ILLEGAL || towardsTextType != Segment.NT_ILLEGAL)
+				else if (towardsRouteType != Segment.SegName.ILLEGAL || towardsTextType != Segment.SegName.ILLEGAL)
 				{
 					calcActInfoBasedTowards(actionMask, signLayerWorkSeg, streetLayerWorkSeg, actionsInfo, towardsRouteType, towardsTextType, false);
 				}
@@ -2491,13 +2491,13 @@ namespace bambino.instruction
 
 				if (InstUtil.isHighway(streetLayerWorkSeg) || currJunc.m_roadTypes == Junction.RT_HIGHWAY_TO_HIGHWAY || currJunc.m_roadTypes == Junction.RT_NORMAL_TO_HIGHWAY)
 				{
-					firstNameType = Segment.NT_REGULAR1;
-					secNameType = Segment.NT_NUMBER;
+					firstNameType = Segment.SegName.PRIMARY;
+					secNameType = Segment.SegName.STREET;
 				}
 				else
 				{
-					firstNameType = Segment.NT_NUMBER;
-					secNameType = Segment.NT_REGULAR1;
+					firstNameType = Segment.SegName.STREET;
+					secNameType = Segment.SegName.PRIMARY;
 				}
 
 				if (!addTextAndSoundAIForGivenNT(streetLayerWorkSeg, actionMask, actionsInfo, firstNameType))
@@ -2507,7 +2507,7 @@ namespace bambino.instruction
 
 				if ((actionMask & Instruction.NT_SOUND_EXIT) != 0)
 				{
-					Segment.SegName name = streetLayerWorkSeg.getName(Segment.NT_EXIT_NAME);
+					Segment.SegName name = streetLayerWorkSeg.getName(Segment.SegName.EXIT);
 					if (name != null && name.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET)
 					{
 						actionsInfo.m_soundExitName = name;
@@ -2522,18 +2522,18 @@ namespace bambino.instruction
 					if (actionsInfo.m_soundExitName != null)
 					{
 						actionsInfo.m_shieldSegID = streetLayerWorkSeg.m_rID;
-						actionsInfo.m_shieldNameType = Segment.NT_EXIT_NAME;
+						actionsInfo.m_shieldNameType = Segment.SegName.EXIT;
 					}
-					else if (actionsInfo.m_soundFirstSegName != null && actionsInfo.m_soundFirstSegName.m_type == Segment.NT_REGULAR1)
+					else if (actionsInfo.m_soundFirstSegName != null && actionsInfo.m_soundFirstSegName.m_type == Segment.SegName.PRIMARY)
 					{
 						actionsInfo.m_shieldSegID = streetLayerWorkSeg.m_rID;
-						actionsInfo.m_shieldNameType = Segment.NT_REGULAR1;
+						actionsInfo.m_shieldNameType = Segment.SegName.PRIMARY;
 					}
 				}
-				else if (actionsInfo.m_soundFirstSegName != null && actionsInfo.m_soundFirstSegName.m_type == Segment.NT_REGULAR1)
+				else if (actionsInfo.m_soundFirstSegName != null && actionsInfo.m_soundFirstSegName.m_type == Segment.SegName.PRIMARY)
 				{
 					actionsInfo.m_shieldSegID = streetLayerWorkSeg.m_rID;
-					actionsInfo.m_shieldNameType = Segment.NT_REGULAR1;
+					actionsInfo.m_shieldNameType = Segment.SegName.PRIMARY;
 				}
 			}
 		}
@@ -2551,7 +2551,7 @@ namespace bambino.instruction
 					actionsInfo.m_textFirstSegName = name;
 				}
 
-				if (nameType == Segment.NT_REGULAR1)
+				if (nameType == Segment.SegName.PRIMARY)
 				{
 					// Sound
 					if ((actionMask & Instruction.NT_SOUND_FIRST) != 0)
@@ -2561,7 +2561,7 @@ namespace bambino.instruction
 					}
 
 					// Text
-					name = seg.getName(Segment.NT_REGULAR2);
+					name = seg.getName(Segment.SegName.SECONDARY);
 					if (name != null && name.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET)
 					{
 						if ((actionMask & Instruction.NT_TEXT) != 0)
@@ -2819,7 +2819,7 @@ namespace bambino.instruction
 
 				m_firstSegID = 0;
 
-				m_shieldNameType = Segment.NT_ILLEGAL;
+				m_shieldNameType = Segment.SegName.ILLEGAL;
 				m_shieldSegID = 0;
 			}
 

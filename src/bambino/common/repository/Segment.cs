@@ -24,25 +24,6 @@ namespace bambino.common.repository
 		public const int IMAGE_ARROW = 2;
 		public const int IMAGE_DESTINATION = 3;
 
-		// name types
-		public const int NT_ILLEGAL = SegName.ILLEGAL;
-		public const int NT_NUMBER = SegName.STREET;
-		public const int NT_REGULAR1 = SegName.PRIMARY;
-		public const int NT_REGULAR2 = SegName.SECONDARY;
-		public const int NT_EXIT_NAME = SegName.EXIT;
-		public const int NT_BRANCH_ROUTE = SegName.BRANCH_ROUTE;
-		public const int NT_BRANCH_ROUTE_POS = SegName.BRANCH_ROUTE_POS;
-		public const int NT_BRANCH_ROUTE_NEG = SegName.BRANCH_ROUTE_NEG;
-		public const int NT_BRANCH_TEXT = SegName.BRANCH_TEXT;
-		public const int NT_BRANCH_TEXT_POS = SegName.BRANCH_TEXT_POS;
-		public const int NT_BRANCH_TEXT_NEG = SegName.BRANCH_TEXT_NEG;
-		public const int NT_TOWARDS_ROUTE = SegName.TOWARDS_ROUTE;
-		public const int NT_TOWARDS_ROUTE_POS = SegName.TOWARDS_ROUTE_POS;
-		public const int NT_TOWARDS_ROUTE_NEG = SegName.TOWARDS_ROUTE_NEG;
-		public const int NT_TOWARDS_TEXT = SegName.TOWARDS_TEXT;
-		public const int NT_TOWARDS_TEXT_POS = SegName.TOWARDS_TEXT_POS;
-		public const int NT_TOWARDS_TEXT_NEG = SegName.TOWARDS_TEXT_NEG;
-
 		public int m_rID;
 		public int m_roadType;
 		public int m_visualType;
