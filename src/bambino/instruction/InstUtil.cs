@@ -147,7 +147,7 @@ namespace bambino.instruction
 			if ((towardsNames != null) && (towardsNames.Length > 0))
 			{
 				String towardsNamesTranslation =
-					Translator.getText(TextIndexes.INSTRUCTION_TOWARDD);
+					Translator.getText(TextIndexes.INSTRUCTION_TOWARDS);
 	
 				if (result.Length > 0)
 				{
@@ -1151,7 +1151,7 @@ namespace bambino.instruction
 		
 		private static int getSoundPlayTime(Action action, int wordCount, IAppServices appServices, int soundTimingZeroLine)
 		{
-			if (action.m_actionType != Action.DISPLAY_BALLOON_ACTION)
+			if (action.m_actionType != Action.SOUND)
 			{
 				return 0;
 			}
@@ -1191,7 +1191,7 @@ namespace bambino.instruction
 			}
 			
 			bool extraActionExists = (action.m_confusingTurnDist < int.MaxValue);
-			if (extraActionExists && action.m_actionType == Action.DISPLAY_BALLOON_ACTION && action.m_refPointDist != -1)
+			if (extraActionExists && action.m_actionType == Action.SOUND && action.m_refPointDist != -1)
 			{
 				int confustingActionDist = action.m_confusingTurnDist;
 				int distFromThisAction = confustingActionDist - action.m_juncDistToDest;
@@ -1268,7 +1268,7 @@ namespace bambino.instruction
 		{
 			// soundPlayDuration is zero unless it is audio action
 			int soundPlayDistance = 0;
-			if ((action.m_actionType == Action.DISPLAY_BALLOON_ACTION) && (action.m_soundPlayTime != -1))
+			if ((action.m_actionType == Action.SOUND) && (action.m_soundPlayTime != -1))
 			{
 				soundPlayDistance =
 					speed * action.m_soundPlayTime / 10000;
@@ -1312,7 +1312,7 @@ namespace bambino.instruction
 			if (isPedestrian) {
 				return endRange;
 			}
-			if (action.m_actionType == Action.DISPLAY_BALLOON_ACTION)
+			if (action.m_actionType == Action.SOUND)
 			{
 				bool isExtraActionExistsForEndRange = action.m_endAllowedRange == NOT_ENOUGH_DATA;
 				if (isExtraActionExistsForEndRange)
@@ -1366,7 +1366,7 @@ namespace bambino.instruction
 		{
 			for (int i = 0; i < inst.m_numActions; ++i)
 			{
-				if (inst.m_actions[i].m_actionType == Action.DISPLAY_BALLOON_ACTION)
+				if (inst.m_actions[i].m_actionType == Action.SOUND)
 				{
 					int wordsTiming = soundTimingZeroLine;
 					for (int j = 0; j < inst.m_actions[i].m_numSoundFiles; j++)
@@ -1425,7 +1425,7 @@ namespace bambino.instruction
 				}
 				if (inst.m_actions[i].m_actionType == action.m_actionType)
 				{
-					if (action.m_actionType == Action.DISPLAY_BALLOON_ACTION)
+					if (action.m_actionType == Action.SOUND)
 					{
 						if (action.m_soundType == inst.m_actions[i].m_soundType)
 						{

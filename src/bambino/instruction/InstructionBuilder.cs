@@ -2301,7 +2301,7 @@ namespace bambino.instruction
 								addDist = SC_THIRD_ALERT_DISTANCE;
 							}
 
-							addSpeedCameraAction(inst, Instruction.SC_DONT_USE_EXAT_CAM_POSITION_KEY, tSpeedCamEvent.m_distToDest, addDist, 0, actionIndex, juncDistToDest, alertFrom);
+							addSpeedCameraAction(inst, Instruction.SC_DONT_USE_EXACT_CAM_POSITION_KEY, tSpeedCamEvent.m_distToDest, addDist, 0, actionIndex, juncDistToDest, alertFrom);
 
 							actionIndex++;
 						}

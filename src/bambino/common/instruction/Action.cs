@@ -13,7 +13,6 @@ namespace bambino.common.instruction
 		public const int SOUND = 8;
 		public const int ROUTE_SHIELD = 16;
 		public const int DESTINATION = 32;
-		public const int DISPLAY_BALLOON_ACTION = SOUND;
 
 		// sound types
 		public const int ST_STREET = 1;

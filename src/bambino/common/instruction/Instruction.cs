@@ -27,7 +27,7 @@ namespace bambino.common.instruction
 
 		// speed camera sounds
 		public const int SC_NOW_KEY = SoundIndexes.NOW;
-		public const int SC_DONT_USE_EXAT_CAM_POSITION_KEY = SoundIndexes.ON_ROUTE;
+		public const int SC_DONT_USE_EXACT_CAM_POSITION_KEY = SoundIndexes.ON_ROUTE;
 
 		public Action[] m_actions;
 		public int m_numActions;

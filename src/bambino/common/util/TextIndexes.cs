@@ -7,7 +7,7 @@ namespace bambino.common.util
 	{
 		/// <summary>a road named by its number only; the number stands for &lt;target&gt;</summary>
 		public const int INSTRUCTION_ROAD_PREFIX = 500;
-		public const int INSTRUCTION_TOWARDD = 501;
+		public const int INSTRUCTION_TOWARDS = 501;
 		public const int DIRECTION_WEST = 502;
 		public const int DIRECTION_SOUTH = 503;
 		public const int DIRECTION_NORTH = 504;
