@@ -9,11 +9,14 @@ namespace bambino.instruction
 	using InstructionLinkIDsArr = bambino.common.instruction.InstructionLinkIDsArr;
 	using LinkToMap = bambino.common.instruction.LinkToMap;
 	using MapActionData = bambino.common.instruction.MapActionData;
+	using GeomUtils = bambino.common.util.GeomUtils;
 	using Params = bambino.common.util.Params;
 	using SoundTranslator = bambino.common.util.SoundTranslator;
 	using TopologyUtil = bambino.common.util.TopologyUtil;
 	using Translator = bambino.common.util.Translator;
+	using IAppServices = bambino.common.app.IAppServices;
 	using LCResult = bambino.common.lc.LCResult;
+	using IRepository = bambino.common.repository.IRepository;
 	using Link = bambino.common.repository.Link;
 	using Segment = bambino.common.repository.Segment;
 	using SpeedCamEvent = bambino.common.repository.SpeedCamEvent;
@@ -53,8 +56,8 @@ namespace bambino.instruction
 		public Pool m_linkPool;
 		public InstActionsInfo m_instructionActionsInfo;
 
-		public bambino.common.repository.IRepository m_repository;
-		public bambino.common.app.IAppServices m_appServices;
+		public IRepository m_repository;
+		public IAppServices m_appServices;
 		public int m_soundTimingZeroLine;
 
 		private bool m_shouldMergeSound;
@@ -69,7 +72,7 @@ namespace bambino.instruction
 		// 4 - Left
 		private int m_nDestinationSide;
 
-		public virtual void init(bambino.common.repository.IRepository repository, bool useRollingRoute, string langCode, bambino.common.app.IAppServices appServices, int soundTimingZeroLine)
+		public virtual void init(IRepository repository, bool useRollingRoute, string langCode, IAppServices appServices, int soundTimingZeroLine)
 		{
 			m_repository = repository;
 			m_linksToMap = new InstructionLinkIDsArr();
@@ -102,7 +105,7 @@ namespace bambino.instruction
 		/// </param>
 		/// <returns> true iff the instruction is valid
 		/// </returns>
-		public virtual bool isInstructionValid(LCResult curPos, bambino.common.instruction.Instruction inst)
+		public virtual bool isInstructionValid(LCResult curPos, Instruction inst)
 		{
 			bool isValid = false;
 
@@ -150,7 +153,7 @@ namespace bambino.instruction
 		/// -3: Vehicle arrived to destination.
 		/// -4: Destination inside instruction's radios. Instructing to go to destination.
 		/// </returns>
-		public virtual int buildInstruction(bambino.common.lc.LCResult curPos, bambino.common.instruction.Instruction prevInst, bambino.common.instruction.Instruction inst, bool isMetric, bool allowComposite, int actionMask, bool pedestrian)
+		public virtual int buildInstruction(LCResult curPos, Instruction prevInst, Instruction inst, bool isMetric, bool allowComposite, int actionMask, bool pedestrian)
 		{
 			int retVal = -1;
 			try
@@ -202,7 +205,7 @@ namespace bambino.instruction
 		/// -4: Instruction is dummy. no display was created.
 		/// Vehicle is in instruction's radios. Instructing to go along.
 		/// </returns>
-		public virtual int buildNewInstruction(LCResult curPos, int actionMask, bambino.common.instruction.Instruction emptyInst, bambino.common.instruction.Instruction prevInst, bool isMetric, bool allowComposite, bool isRightDriveSide, bool pedestrian)
+		public virtual int buildNewInstruction(LCResult curPos, int actionMask, Instruction emptyInst, Instruction prevInst, bool isMetric, bool allowComposite, bool isRightDriveSide, bool pedestrian)
 		{
 			int ret;
 			Junction junctionStepIn = new Junction(m_linkPool, m_repository);
@@ -240,7 +243,7 @@ namespace bambino.instruction
 			return ret;
 		}
 
-		public virtual int createJunctions(Junction junction, LCResult curPos, int actionMask, bambino.common.instruction.Instruction emptyInst, bambino.common.instruction.Instruction prevInst, Pool pool, InstActionsInfo actionsInfoStruct, bool isMetric, bool allowComposite, bool isRightDriveSide, bool pedestrian)
+		public virtual int createJunctions(Junction junction, LCResult curPos, int actionMask, Instruction emptyInst, Instruction prevInst, Pool pool, InstActionsInfo actionsInfoStruct, bool isMetric, bool allowComposite, bool isRightDriveSide, bool pedestrian)
 		{
 			int ret = -1;
 			int ret1 = -1;
@@ -308,7 +311,7 @@ namespace bambino.instruction
 									totNumJunctions++;
 								}
 							}
-						} while (hasNext && (totNumJunctions < bambino.common.instruction.Instruction.MAX_NUM_COMPOSITE_JUNCTIONS && junction_Renamed.m_junctionType != Junction.JT_DESTINATION));
+						} while (hasNext && (totNumJunctions < Instruction.MAX_NUM_COMPOSITE_JUNCTIONS && junction_Renamed.m_junctionType != Junction.JT_DESTINATION));
 					}
 				}
 
@@ -354,7 +357,7 @@ namespace bambino.instruction
 		/// <summary>
 		/// Handles the weird scenario where instructions can cover up to 100 links.
 		/// </summary>
-		private void addCoveredLinksToInstruction(Junction junction, bambino.common.instruction.Instruction emptyInst, int totNumCoveredLinks)
+		private void addCoveredLinksToInstruction(Junction junction, Instruction emptyInst, int totNumCoveredLinks)
 		{
 			if (emptyInst.m_coveredLinks.Length < totNumCoveredLinks)
 			{
@@ -453,7 +456,7 @@ namespace bambino.instruction
 			return ret;
 		}
 
-		private void createDummyInst(bambino.common.instruction.Instruction emptyInst, Junction junction, Pool pool, InstActionsInfo actionsInfo)
+		private void createDummyInst(Instruction emptyInst, Junction junction, Pool pool, InstActionsInfo actionsInfo)
 		{
 			// If there is missing data need to create dummy instruction - need to handle destination.
 			emptyInst.m_isDummyInstruction = true;
@@ -1031,7 +1034,7 @@ namespace bambino.instruction
 			return ret;
 		}
 
-		private int handleSoundsAction(bambino.common.instruction.Instruction inst, int actionIndex, bool isMetric, InstActionsInfo actionsInfo, bool isCurrJuncFirst, int startCoverageDist, int numJunctions, Junction iterJunc, bool pedestrian)
+		private int handleSoundsAction(Instruction inst, int actionIndex, bool isMetric, InstActionsInfo actionsInfo, bool isCurrJuncFirst, int startCoverageDist, int numJunctions, Junction iterJunc, bool pedestrian)
 		{
 			if (iterJunc.m_visibilityLevel >= Junction.JV_LOW)
 			{
@@ -1108,7 +1111,7 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int addDestinationAction(bambino.common.instruction.Instruction emptyInst, int actionIndex, int juncDistToDest)
+		private int addDestinationAction(Instruction emptyInst, int actionIndex, int juncDistToDest)
 		{
 			ensureInstCapacity(emptyInst, actionIndex + 1);
 
@@ -1121,7 +1124,7 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int handleTextAction(bambino.common.instruction.Instruction inst, InstActionsInfo actionsInfo, int distToDest, int actionIndex, int juncDistance, int juncType, bool pedestrian)
+		private int handleTextAction(Instruction inst, InstActionsInfo actionsInfo, int distToDest, int actionIndex, int juncDistance, int juncType, bool pedestrian)
 		{
 			ensureInstCapacity(inst, actionIndex + 1);
 
@@ -1159,7 +1162,7 @@ namespace bambino.instruction
 		/// </param>
 		/// <param name="action">
 		/// </param>
-		private void calcSoundFiles(bool isPedestrian, Junction junction, InstActionsInfo actionsInfo, int distanceCode, bool isComposite, bool isCompositeConfusing, bambino.common.instruction.Action action)
+		private void calcSoundFiles(bool isPedestrian, Junction junction, InstActionsInfo actionsInfo, int distanceCode, bool isComposite, bool isCompositeConfusing, Action action)
 		{
 			if (junction.m_isBorderUTurn)
 			{
@@ -1199,7 +1202,7 @@ namespace bambino.instruction
 			InstUtil.calcSoundFiles(isPedestrian, junctionType_Renamed, roadType, distanceCode, isComposite, isCompositeConfusing, direction, exitNumber, action, actionsInfo.m_soundFirstSegName, actionsInfo.m_firstSegID, actionsInfo.m_soundSecSegName, actionsInfo.m_soundExitName, m_nDestinationSide, actionsInfo.m_soundStayingOnSameRoadName);
 		}
 
-		private int addWarningSounds(bool isPedestrian, Junction junction, bambino.common.instruction.Instruction inst, int actionIndex, bool isMetric, InstActionsInfo actionsInfo, int coverageBeforeJunction)
+		private int addWarningSounds(bool isPedestrian, Junction junction, Instruction inst, int actionIndex, bool isMetric, InstActionsInfo actionsInfo, int coverageBeforeJunction)
 		{
 			ensureInstCapacity(inst, actionIndex + 2);
 
@@ -1286,13 +1289,13 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int addShieldAction(bambino.common.instruction.Instruction inst, InstActionsInfo actionsInfo, int distToDest, int actionIndex, bool shouldAddEmptyShieldAction, int juncDistToDest)
+		private int addShieldAction(Instruction inst, InstActionsInfo actionsInfo, int distToDest, int actionIndex, bool shouldAddEmptyShieldAction, int juncDistToDest)
 		{
 			if (actionsInfo.m_shieldSegID != Segment.EID_DEFAULT)
 			{
 				ensureInstCapacity(inst, actionIndex + 1);
 
-				bambino.common.instruction.Action shieldAction = inst.m_actions[actionIndex];
+				Action shieldAction = inst.m_actions[actionIndex];
 
 				shieldAction.m_actionType = Action.ROUTE_SHIELD;
 				shieldAction.m_distToDest = distToDest;
@@ -1304,7 +1307,7 @@ namespace bambino.instruction
 			}
 			else if (shouldAddEmptyShieldAction)
 			{
-				bambino.common.instruction.Action shieldAction = inst.m_actions[actionIndex];
+				Action shieldAction = inst.m_actions[actionIndex];
 
 				ensureInstCapacity(inst, actionIndex + 1);
 				shieldAction.m_actionType = Action.ROUTE_SHIELD;
@@ -1319,9 +1322,9 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private void addTextAction(bambino.common.instruction.Instruction inst, string msg, int distToDest, int index, int juncDistToDest)
+		private void addTextAction(Instruction inst, string msg, int distToDest, int index, int juncDistToDest)
 		{
-			bambino.common.instruction.Action newAction = inst.m_actions[index];
+			Action newAction = inst.m_actions[index];
 
 			newAction.m_actionType = Action.TEXT;
 			newAction.m_textMsg = msg;
@@ -1332,9 +1335,9 @@ namespace bambino.instruction
 
 		}
 
-		private void addMapIconAction(bambino.common.instruction.Instruction inst, int iconCode, int distToDest, int index, int raExitNumber, int juncDistToDest)
+		private void addMapIconAction(Instruction inst, int iconCode, int distToDest, int index, int raExitNumber, int juncDistToDest)
 		{
-			bambino.common.instruction.Action newAction = inst.m_actions[index];
+			Action newAction = inst.m_actions[index];
 
 			newAction.m_actionType = Action.ICON;
 			newAction.m_iconCode = iconCode;
@@ -1345,9 +1348,9 @@ namespace bambino.instruction
 			inst.m_numActions++;
 		}
 
-		private void addSoundAction(bool isPedestrian, bambino.common.instruction.Instruction inst, Junction junction, InstActionsInfo actionsInfo, int distCode, bool isComposite, bool isCompositeConfusing, int distToDest, int timeToPoint, int refPointDist, int priority, int startAllowedRange, int endAllowedRange, int confusingTurnDist, int index)
+		private void addSoundAction(bool isPedestrian, Instruction inst, Junction junction, InstActionsInfo actionsInfo, int distCode, bool isComposite, bool isCompositeConfusing, int distToDest, int timeToPoint, int refPointDist, int priority, int startAllowedRange, int endAllowedRange, int confusingTurnDist, int index)
 		{
-			bambino.common.instruction.Action newAction = inst.m_actions[index];
+			Action newAction = inst.m_actions[index];
 
 			newAction.m_actionType = Action.SOUND;
 			newAction.m_soundType = Action.ST_STREET;
@@ -1892,7 +1895,7 @@ namespace bambino.instruction
 					tPos2 = workingSeg.m_nPoints - 1;
 				}
 
-				tPos1 = bambino.common.util.GeomUtils.distanceOnPolyline(workingSeg.m_xPoints, workingSeg.m_yPoints, workingSeg.m_nPoints, InstUtil.getMapMargins(junction), tLastDirection);
+				tPos1 = GeomUtils.distanceOnPolyline(workingSeg.m_xPoints, workingSeg.m_yPoints, workingSeg.m_nPoints, InstUtil.getMapMargins(junction), tLastDirection);
 				if (tPos1 < 0)
 				{
 					if (tLastDirection)
@@ -1905,7 +1908,7 @@ namespace bambino.instruction
 					}
 				}
 
-				ret = bambino.common.util.GeomUtils.calculateAzimuth(workingSeg.m_xPoints[tPos1], workingSeg.m_yPoints[tPos1], workingSeg.m_xPoints[tPos2], workingSeg.m_yPoints[tPos2]);
+				ret = GeomUtils.calculateAzimuth(workingSeg.m_xPoints[tPos1], workingSeg.m_yPoints[tPos1], workingSeg.m_xPoints[tPos2], workingSeg.m_yPoints[tPos2]);
 			}
 
 			pool.returnSegmentToPool(workingSeg);
@@ -1920,11 +1923,11 @@ namespace bambino.instruction
 		/// </param>
 		/// <param name="capacity"> the wanted capacity
 		/// </param>
-		private void ensureInstCapacity(bambino.common.instruction.Instruction inst, int capacity)
+		private void ensureInstCapacity(Instruction inst, int capacity)
 		{
 			if (inst.m_actions.Length <= capacity)
 			{
-				bambino.common.instruction.Action[] tActions = new bambino.common.instruction.Action[capacity + 5];
+				Action[] tActions = new Action[capacity + 5];
 				for (int i = 0; i < tActions.Length; i++)
 				{
 					if (i < inst.m_actions.Length)
@@ -1933,7 +1936,7 @@ namespace bambino.instruction
 					}
 					else
 					{
-						tActions[i] = new bambino.common.instruction.Action();
+						tActions[i] = new Action();
 					}
 				}
 
@@ -1979,7 +1982,7 @@ namespace bambino.instruction
 			return (lcResult.m_status == LCResult.LCSTATUS_OK) || (lcResult.m_status == LCResult.LCSTATUS_OPERATIONAL_DATA_NEEDED);
 		}
 
-		public virtual bambino.common.instruction.Instruction[] buildItinerary(bool pedestrian)
+		public virtual Instruction[] buildItinerary(bool pedestrian)
 		{
 			try
 			{
@@ -1993,13 +1996,13 @@ namespace bambino.instruction
 			return null;
 		}
 
-		public virtual bambino.common.instruction.Instruction[] buildItineraryFromPoint(LCResult startPos, bool pedestrian)
+		public virtual Instruction[] buildItineraryFromPoint(LCResult startPos, bool pedestrian)
 		{
 			try
 			{
-				bambino.common.instruction.Instruction[] retVal = null;
+				Instruction[] retVal = null;
 				ArrayList instructions;
-				bambino.common.instruction.Instruction emptyInstruction, nextInstruction;
+				Instruction emptyInstruction, nextInstruction;
 				LCResult curPos;
 				Link lastLink;
 				int result, lastOffset;
@@ -2011,14 +2014,14 @@ namespace bambino.instruction
 				if (isLocationValid(curPos))
 				{
 					instructions = new ArrayList();
-					emptyInstruction = new bambino.common.instruction.Instruction();
+					emptyInstruction = new Instruction();
 					lastLink = m_linkPool.getLink();
 
 					result = Junction.ST_CREATED;
 
 					while (result == Junction.ST_CREATED)
 					{
-						nextInstruction = new bambino.common.instruction.Instruction();
+						nextInstruction = new Instruction();
 
 						result = buildNewInstruction(curPos, Instruction.NT_TEXT | Instruction.NT_ICON | Instruction.NT_DESTINATION, nextInstruction, emptyInstruction, true, false, m_repository.isRightDrivingSide(), pedestrian);
 
@@ -2053,10 +2056,10 @@ namespace bambino.instruction
 					// convert list to arrays
 					int instructionCount = instructions.Count;
 
-					retVal = new bambino.common.instruction.Instruction[instructionCount];
+					retVal = new Instruction[instructionCount];
 					for (int i = 0; i < instructionCount; i++)
 					{
-						retVal[i] = (bambino.common.instruction.Instruction) instructions[i];
+						retVal[i] = (Instruction) instructions[i];
 					}
 					m_linkPool.returnLinkToPool(lastLink);
 				}
@@ -2086,7 +2089,7 @@ namespace bambino.instruction
 			emptyLCR.m_distanceOnLink = distOnLink;
 		}
 
-		private void addActions(Junction junction, int actionMask, bambino.common.instruction.Instruction emptyInst, Pool pool, InstActionsInfo actionsInfo, bool isMetric, bool isRightDriveSide, bool pedestrian, LCResult curPos)
+		private void addActions(Junction junction, int actionMask, Instruction emptyInst, Pool pool, InstActionsInfo actionsInfo, bool isMetric, bool isRightDriveSide, bool pedestrian, LCResult curPos)
 		{
 			int actionIndex = 0;
 			ensureInstCapacity(emptyInst, 6);
@@ -2098,7 +2101,7 @@ namespace bambino.instruction
 			handleDestination(emptyInst, actionIndex, actionMask, junction);
 		}
 
-		private int handleManeuverIconAction(Junction junction, int actionMask, bambino.common.instruction.Instruction emptyInst, bool isRightDriveSide, int actionIndex)
+		private int handleManeuverIconAction(Junction junction, int actionMask, Instruction emptyInst, bool isRightDriveSide, int actionIndex)
 		{
 			if ((actionMask & Instruction.NT_ICON) != 0)
 			{
@@ -2120,7 +2123,7 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int addMapAction(Junction junction, int actionMask, bambino.common.instruction.Instruction emptyInst, Pool pool, int actionIndex, bool pedestrian)
+		private int addMapAction(Junction junction, int actionMask, Instruction emptyInst, Pool pool, int actionIndex, bool pedestrian)
 		{
 			if ((actionMask & Instruction.NT_MAP) != 0)
 			{
@@ -2144,11 +2147,11 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		internal virtual int handleDestination(bambino.common.instruction.Instruction emptyInst, int actionIndex, int actionMask, Junction junction)
+		internal virtual int handleDestination(Instruction emptyInst, int actionIndex, int actionMask, Junction junction)
 		{
 			Junction tmpJunc = null;
 
-			if ((actionMask & bambino.common.instruction.Instruction.NT_DESTINATION) != 0)
+			if ((actionMask & Instruction.NT_DESTINATION) != 0)
 			{
 				tmpJunc = junction;
 				while (tmpJunc != null && tmpJunc.m_isValid)
@@ -2167,7 +2170,7 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int addNamesBasedActions(Junction junction, int actionMask, bambino.common.instruction.Instruction emptyInst, Pool pool, InstActionsInfo actionsInfo, bool isMetric, int actionIndex, bool pedestrian)
+		private int addNamesBasedActions(Junction junction, int actionMask, Instruction emptyInst, Pool pool, InstActionsInfo actionsInfo, bool isMetric, int actionIndex, bool pedestrian)
 		{
 			Junction junc;
 			int juncCounter = 0;
@@ -2241,9 +2244,9 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int handleSpeedCameraActions(Junction junction, int actionMask, bambino.common.instruction.Instruction inst, int actionIndex, Pool pool, bool isMetric, LCResult curPos)
+		private int handleSpeedCameraActions(Junction junction, int actionMask, Instruction inst, int actionIndex, Pool pool, bool isMetric, LCResult curPos)
 		{
-			if ((actionMask & bambino.common.instruction.Instruction.NT_SOUND_FIRST) != 0)
+			if ((actionMask & Instruction.NT_SOUND_FIRST) != 0)
 			{
 				Junction junc = junction;
 
@@ -2265,7 +2268,7 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private int addSpeedCameraActionsInRange(int scStartRange, int scEndRange, int alertFrom, bambino.common.instruction.Instruction inst, int actionIndex, bool isMetric, int juncDistToDest)
+		private int addSpeedCameraActionsInRange(int scStartRange, int scEndRange, int alertFrom, Instruction inst, int actionIndex, bool isMetric, int juncDistToDest)
 		{
 			SpeedCamEvent tSpeedCamEvent;
 			int alertOn;
@@ -2335,9 +2338,9 @@ namespace bambino.instruction
 			return actionIndex;
 		}
 
-		private void addSpeedCameraAction(bambino.common.instruction.Instruction inst, int soundKey, int cameraDistToDest, int distToCamera, int priority, int index, int juncDistToDest, int startAllowedRange)
+		private void addSpeedCameraAction(Instruction inst, int soundKey, int cameraDistToDest, int distToCamera, int priority, int index, int juncDistToDest, int startAllowedRange)
 		{
-			bambino.common.instruction.Action newAction = inst.m_actions[index];
+			Action newAction = inst.m_actions[index];
 
 			newAction.m_actionType = Action.SOUND;
 			newAction.m_soundType = Action.ST_SPEED_CAMERA;
@@ -2634,7 +2637,7 @@ namespace bambino.instruction
 		/// </param>
 		/// <param name="speed"> The current speed.
 		/// </param>
-		public virtual void checkNextSoundActions(bambino.common.instruction.Instruction inst, bambino.common.instruction.Action action, LCResult curPos, int speed, bool isPedestrian)
+		public virtual void checkNextSoundActions(Instruction inst, Action action, LCResult curPos, int speed, bool isPedestrian)
 		{
 			// For sound start - the minimum speed is used - so we are starting to play the sound a little bit earlier.
 			// But we need to cut the time to play the sound - so the time will be right.
@@ -2698,7 +2701,7 @@ namespace bambino.instruction
 		/// retVal[0] = 0, if the action shouldn't be played.
 		/// retVal[1] = the distance to play the action in case of optimization
 		/// </returns>
-		public virtual int[] evaluateAction(bambino.common.instruction.Action action, LCResult curPos, int speed, bool isPedestrian)
+		public virtual int[] evaluateAction(Action action, LCResult curPos, int speed, bool isPedestrian)
 		{
 			int[] retVal = new int[] { 0, int.MaxValue };
 
