@@ -20,7 +20,7 @@ namespace bambino.instruction
 		private const int LEFT = 0;
 		private const int RIGHT = 1;
 		private const int STRAIGHT = 2;
-		private const int DIRECTOINS = 3;
+		private const int DIRECTIONS = 3;
 		// car junction formst
 		private const int CASE1 = 0;
 		private const int CASE2 = 1;
@@ -1193,15 +1193,15 @@ namespace bambino.instruction
 			bool extraActionExists = (action.m_confusingTurnDist < int.MaxValue);
 			if (extraActionExists && action.m_actionType == Action.SOUND && action.m_refPointDist != -1)
 			{
-				int confustingActionDist = action.m_confusingTurnDist;
-				int distFromThisAction = confustingActionDist - action.m_juncDistToDest;
+				int confusingActionDist = action.m_confusingTurnDist;
+				int distFromThisAction = confusingActionDist - action.m_juncDistToDest;
 				if (distFromThisAction <= 50)
 				{
-					confustingActionDist -= 5;
+					confusingActionDist -= 5;
 				}
 				else
 				{
-					confustingActionDist -= 10;
+					confusingActionDist -= 10;
 				}
 				
 				//wordsDurations holds sound timing of first action sound. to get processing delay
@@ -1210,9 +1210,9 @@ namespace bambino.instruction
 				int wordsDistance = wordsDurations * speed / 10000;
 				
 				int playStartDistanceWords = action.m_refPointDist + currentSpeedMPS + wordsDistance;
-				if (playStartDistanceWords <= confustingActionDist)
+				if (playStartDistanceWords <= confusingActionDist)
 				{
-					startRange = confustingActionDist;
+					startRange = confusingActionDist;
 				}
 				else
 				{
@@ -1825,7 +1825,7 @@ namespace bambino.instruction
 		
 		private static void initKeyMap()
 		{
-			s_instTxtKeyMap = RectangularArrays.ReturnRectangularIntArray(TRANSPORTS, TYPES, DIRECTOINS, InstConf.INST_TEXT_NUM_OF_TYPES);
+			s_instTxtKeyMap = RectangularArrays.ReturnRectangularIntArray(TRANSPORTS, TYPES, DIRECTIONS, InstConf.INST_TEXT_NUM_OF_TYPES);
 	
 			//PEDESTRIAN
 			//TURN

@@ -248,7 +248,7 @@ namespace bambino.instruction
 			int ret = -1;
 			int ret1 = -1;
 			int totNumCoveredLinks = 0;
-			Junction junction_Renamed = junction;
+			Junction curJunc = junction;
 			int totNumJunctions = 0;
 
 			int[] destinationSide = new int[1];
@@ -266,7 +266,7 @@ namespace bambino.instruction
 			else if (ret == Junction.ST_CREATED)
 			{
 				totNumCoveredLinks += junction.m_coveredLinksList.m_numActualLinks;
-				emptyInst.m_lastParticipantLinkID = junction_Renamed.m_lastParticipentLink.m_linkID;
+				emptyInst.m_lastParticipantLinkID = curJunc.m_lastParticipentLink.m_linkID;
 				totNumJunctions = 1;
 
 				if (!pedestrian)
@@ -283,35 +283,35 @@ namespace bambino.instruction
 							int linkID;
 							int scanRange;
 
-							prevJunc = junction_Renamed;
-							linkID = junction_Renamed.m_lastParticipentLink.m_linkID;
-							scanRange = getCompositeDistance(junction_Renamed); // Different composite distance between streets to highways
+							prevJunc = curJunc;
+							linkID = curJunc.m_lastParticipentLink.m_linkID;
+							scanRange = getCompositeDistance(curJunc); // Different composite distance between streets to highways
 
-							junction_Renamed.m_nextJunction = new Junction(pool, m_repository);
-							junction_Renamed = junction_Renamed.m_nextJunction;
+							curJunc.m_nextJunction = new Junction(pool, m_repository);
+							curJunc = curJunc.m_nextJunction;
 
 							m_nDestinationSide = m_repository.getDestinationSide();
 
-							ret1 = junction_Renamed.scanAndCreate(linkID, 0, scanRange, m_useRollingRoute, destinationSide);
+							ret1 = curJunc.scanAndCreate(linkID, 0, scanRange, m_useRollingRoute, destinationSide);
 							m_nDestinationSide = destinationSide[0];
 
 							hasNext = (ret1 == Junction.ST_CREATED);
 
 							if (hasNext)
 							{
-								totNumCoveredLinks += junction_Renamed.m_coveredLinksList.m_numActualLinks;
+								totNumCoveredLinks += curJunc.m_coveredLinksList.m_numActualLinks;
 
-								if (shouldMerge2TurnJunctionsToUturn(prevJunc, junction_Renamed, isRightDriveSide))
+								if (shouldMerge2TurnJunctionsToUturn(prevJunc, curJunc, isRightDriveSide))
 								{
-									prevJunc.merge2TurnsIntoUTurn(junction_Renamed, pool);
-									junction_Renamed = prevJunc;
+									prevJunc.merge2TurnsIntoUTurn(curJunc, pool);
+									curJunc = prevJunc;
 								}
 								else
 								{
 									totNumJunctions++;
 								}
 							}
-						} while (hasNext && (totNumJunctions < Instruction.MAX_NUM_COMPOSITE_JUNCTIONS && junction_Renamed.m_junctionType != Junction.JT_DESTINATION));
+						} while (hasNext && (totNumJunctions < Instruction.MAX_NUM_COMPOSITE_JUNCTIONS && curJunc.m_junctionType != Junction.JT_DESTINATION));
 					}
 				}
 
@@ -339,13 +339,13 @@ namespace bambino.instruction
 					addActions(junction, actionMask, emptyInst, pool, actionsInfoStruct, isMetric, isRightDriveSide, pedestrian, curPos);
 
 					int index = 0;
-					junction_Renamed = junction;
-					while (junction_Renamed != null && junction_Renamed.m_isValid)
+					curJunc = junction;
+					while (curJunc != null && curJunc.m_isValid)
 					{
-						emptyInst.m_juncsDistToDestination[index] = getInstructionDistToDest(junction_Renamed);
-						emptyInst.m_juncsStartCoverageDist[index] = junction_Renamed.m_startCoverageDistance;
+						emptyInst.m_juncsDistToDestination[index] = getInstructionDistToDest(curJunc);
+						emptyInst.m_juncsStartCoverageDist[index] = curJunc.m_startCoverageDistance;
 						index++;
-						junction_Renamed = junction_Renamed.m_nextJunction;
+						curJunc = curJunc.m_nextJunction;
 					}
 					InstUtil.fixInstructionTiming(emptyInst, m_appServices, m_soundTimingZeroLine);
 				}
@@ -462,13 +462,13 @@ namespace bambino.instruction
 			emptyInst.m_isDummyInstruction = true;
 
 			int index = 0;
-			Junction junction_Renamed = null;
-			junction_Renamed = junction;
-			while (junction_Renamed != null && junction_Renamed.m_isValid)
+			Junction curJunc = null;
+			curJunc = junction;
+			while (curJunc != null && curJunc.m_isValid)
 			{
-				emptyInst.m_juncsDistToDestination[index] = junction_Renamed.m_junctionDistance;
+				emptyInst.m_juncsDistToDestination[index] = curJunc.m_junctionDistance;
 				index++;
-				junction_Renamed = junction_Renamed.m_nextJunction;
+				curJunc = curJunc.m_nextJunction;
 			}
 
 			// in case of area roadblock (vehicle is in missing data area)
@@ -1177,21 +1177,21 @@ namespace bambino.instruction
 				roadType = Junction.RT_NORMAL_TO_NORMAL;
 			}
 
-			int junctionType_Renamed = junction.m_junctionType;
+			int junctionType = junction.m_junctionType;
 
 			// checks if we want to skip pressing
 			if (!isPedestrian && junction.m_junctionType == 3)
 			{
 				if (distanceCode == Instruction.DC_NOW || distanceCode == Instruction.DC_PREPARE)
 				{
-					junctionType_Renamed = 1;
+					junctionType = 1;
 				}
 			}
 
 			int direction = junction.m_direction;
 			int exitNumber = -1;
 
-			if (junctionType_Renamed == Junction.JT_ROUNDABOUT)
+			if (junctionType == Junction.JT_ROUNDABOUT)
 			{
 				exitNumber = junction.m_direction;
 				direction = junction.getRoundaboutDirection();
@@ -1199,7 +1199,7 @@ namespace bambino.instruction
 
 			//calculate first/second segment names
 
-			InstUtil.calcSoundFiles(isPedestrian, junctionType_Renamed, roadType, distanceCode, isComposite, isCompositeConfusing, direction, exitNumber, action, actionsInfo.m_soundFirstSegName, actionsInfo.m_firstSegID, actionsInfo.m_soundSecSegName, actionsInfo.m_soundExitName, m_nDestinationSide, actionsInfo.m_soundStayingOnSameRoadName);
+			InstUtil.calcSoundFiles(isPedestrian, junctionType, roadType, distanceCode, isComposite, isCompositeConfusing, direction, exitNumber, action, actionsInfo.m_soundFirstSegName, actionsInfo.m_firstSegID, actionsInfo.m_soundSecSegName, actionsInfo.m_soundExitName, m_nDestinationSide, actionsInfo.m_soundStayingOnSameRoadName);
 		}
 
 		private int addWarningSounds(bool isPedestrian, Junction junction, Instruction inst, int actionIndex, bool isMetric, InstActionsInfo actionsInfo, int coverageBeforeJunction)
@@ -1209,7 +1209,7 @@ namespace bambino.instruction
 			int maxDist = -1;
 			int minDist = -1;
 
-			int params_Renamed = -1;
+			int maxDistCode = -1;
 			int distCode = -1;
 
 			if (junction.m_roadSpeed >= InstConf.MIN_SPEED_TO_EARLY_WARNING_SOUNDS)
@@ -1217,14 +1217,14 @@ namespace bambino.instruction
 				if (isMetric)
 				{
 					maxDist = InstConf.IN_X_KM;
-					params_Renamed = InstConf.IN_X_KM_PARAMS;
+					maxDistCode = InstConf.IN_X_KM_PARAMS;
 					minDist = InstConf.IN_X_METERS;
 					distCode = Instruction.DC_IN_X_METERS;
 				}
 				else
 				{
 					maxDist = InstConf.IN_X_MILES;
-					params_Renamed = InstConf.IN_X_MILES_PARAMS;
+					maxDistCode = InstConf.IN_X_MILES_PARAMS;
 					minDist = InstConf.IN_X_YARDS;
 					distCode = Instruction.DC_IN_X_YARDS;
 				}
@@ -1234,14 +1234,14 @@ namespace bambino.instruction
 				if (isMetric)
 				{
 					maxDist = InstConf.IN_X_METERS;
-					params_Renamed = InstConf.IN_X_METERS_PARAMS;
+					maxDistCode = InstConf.IN_X_METERS_PARAMS;
 					minDist = InstConf.IN_XXX_METERS;
 					distCode = 3;
 				}
 				else
 				{
 					maxDist = InstConf.IN_X_YARDS;
-					params_Renamed = InstConf.IN_X_YARDS_PARAMS;
+					maxDistCode = InstConf.IN_X_YARDS_PARAMS;
 
 					if (m_langCode.Equals("enus"))
 					{
@@ -1261,7 +1261,7 @@ namespace bambino.instruction
 			{
 				int endPosition = junction.m_junctionDistance + maxDist;
 				endPosition = endPosition > jIndex ? coverageBeforeJunction : endPosition;
-				addSoundAction(isPedestrian, inst, junction, actionsInfo, params_Renamed, false, false, endPosition, -1, -1, 5, jIndex, junction.m_junctionDistance, int.MaxValue, actionIndex);
+				addSoundAction(isPedestrian, inst, junction, actionsInfo, maxDistCode, false, false, endPosition, -1, -1, 5, jIndex, junction.m_junctionDistance, int.MaxValue, actionIndex);
 
 				actionIndex++;
 			}
@@ -1372,7 +1372,7 @@ namespace bambino.instruction
 		{
 			int[] ret = new int[2];
 
-			bool isRoundaboutNotIsForward = false;
+			bool endsAtDestination = false;
 			int sizeOfMapRect = InstUtil.getMapMargins(junction);
 
 			if (junction.m_junctionType == Junction.JT_DESTINATION)
@@ -1391,7 +1391,7 @@ namespace bambino.instruction
 				}
 
 				m_linksToMap.addElement(junction.m_firstParticipentLink.m_linkID);
-				isRoundaboutNotIsForward = true;
+				endsAtDestination = true;
 			}
 			else
 			{
@@ -1423,7 +1423,7 @@ namespace bambino.instruction
 				}
 			}
 
-			if (!isRoundaboutNotIsForward)
+			if (!endsAtDestination)
 			{
 				for (Junction j = junction; j != null && j.m_isValid; j = j.m_nextJunction)
 				{
@@ -1439,7 +1439,7 @@ namespace bambino.instruction
 							int destPosOnSeg = m_repository.checkDestinationPositionOnLink(j.m_firstParticipentLink.m_linkID);
 							ret[1] = destPosOnSeg + sizeOfMapRect;
 							m_linksToMap.addElement(j.m_firstParticipentLink.m_linkID);
-							isRoundaboutNotIsForward = true;
+							endsAtDestination = true;
 						}
 					}
 
@@ -1451,7 +1451,7 @@ namespace bambino.instruction
 			}
 
 			sizeOfMapRect = InstUtil.getMapMargins(junction);
-			if (!isRoundaboutNotIsForward && m_linksToMap.m_numActualLinks > 0)
+			if (!endsAtDestination && m_linksToMap.m_numActualLinks > 0)
 			{
 				int cLinkID = m_linksToMap.m_linksIDsArr[m_linksToMap.m_numActualLinks - 1];
 				if (m_repository.isSegmentAvailable(cLinkID))
@@ -1648,7 +1648,7 @@ namespace bambino.instruction
 		{
 			int[] ret = new int[4];
 
-			bool isRoundaboutNotIsForward = false;
+			bool endsAtDestination = false;
 			int tempIndex = junction.m_coveredLinksList.indexOfLinkInArray(junction.m_firstParticipentLink.m_linkID);
 			int linkIDIndex = tempIndex;
 			int tDistance = 0;
@@ -1668,10 +1668,10 @@ namespace bambino.instruction
 				int destPosOnSeg = m_repository.checkDestinationPositionOnLink(junction.m_firstParticipentLink.m_linkID);
 				ret[2] = junction.m_firstParticipentLink.m_linkID;
 				ret[3] = destPosOnSeg;
-				isRoundaboutNotIsForward = true;
+				endsAtDestination = true;
 			}
 
-			if (!isRoundaboutNotIsForward)
+			if (!endsAtDestination)
 			{
 				Junction j = null;
 				int tLastLinkID = 0;
@@ -1681,15 +1681,15 @@ namespace bambino.instruction
 					tLastLinkID = j.m_lastParticipentLink.m_linkID;
 					if (j.m_junctionType == Junction.JT_DESTINATION)
 					{
-						isRoundaboutNotIsForward = true;
+						endsAtDestination = true;
 					}
 					else
 					{
-						isRoundaboutNotIsForward = false;
+						endsAtDestination = false;
 					}
 				}
 
-				if (isRoundaboutNotIsForward)
+				if (endsAtDestination)
 				{
 					try
 					{
@@ -2226,8 +2226,8 @@ namespace bambino.instruction
 
 				if ((actionMask & Instruction.NT_SOUND_FIRST) != 0)
 				{
-					int tmpStartConverageDist = startCoverageDistForExitSound != -1 ? startCoverageDistForExitSound : junc.m_startCoverageDistance;
-					actionIndex = handleSoundsAction(emptyInst, actionIndex, isMetric, actionsInfo, isCurrJuncFirst, tmpStartConverageDist, juncCounter, junc, pedestrian);
+					int tmpStartCoverageDist = startCoverageDistForExitSound != -1 ? startCoverageDistForExitSound : junc.m_startCoverageDistance;
+					actionIndex = handleSoundsAction(emptyInst, actionIndex, isMetric, actionsInfo, isCurrJuncFirst, tmpStartCoverageDist, juncCounter, junc, pedestrian);
 				}
 
 				if ((actionMask & Instruction.NT_TOWARDS_ROUTE) != 0)
@@ -2770,7 +2770,7 @@ namespace bambino.instruction
 		/// </returns>
 		private int getInstructionDistToDest(Junction junction)
 		{
-			int juncationDistToDest = -1;
+			int junctionDistToDest = -1;
 
 			int type = junction.m_junctionType;
 
@@ -2778,14 +2778,14 @@ namespace bambino.instruction
 			{
 				int shiftedDist = calcInstShiftedDistToDest(junction.m_firstParticipentLink);
 
-				juncationDistToDest = junction.m_junctionDistance + shiftedDist;
+				junctionDistToDest = junction.m_junctionDistance + shiftedDist;
 			}
 			else
 			{
-				juncationDistToDest = junction.m_junctionDistance;
+				junctionDistToDest = junction.m_junctionDistance;
 			}
 
-			return juncationDistToDest;
+			return junctionDistToDest;
 		}
 
 		public class InstActionsInfo

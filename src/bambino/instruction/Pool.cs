@@ -116,7 +116,7 @@ namespace bambino.instruction {
 
             if (validIdx == -1) {
                 int idx = m_segs.Length;
-                expandsSegs();
+                expandSegs();
                 m_segs[idx] = new MySegment(idx);
                 validIdx = idx;
             }
@@ -125,7 +125,7 @@ namespace bambino.instruction {
             return seg;
         }
 
-        private void expandsSegs() {
+        private void expandSegs() {
             MySegment[] oldSegs = m_segs;
             m_segs = new MySegment[oldSegs.Length + INITIAL_NUM_SEGS];
             Array.Copy(oldSegs, 0, m_segs, 0, oldSegs.Length);
@@ -153,7 +153,7 @@ namespace bambino.instruction {
             }
 
             if (m_segs.Length < 0) {
-                expandsSegs();
+                expandSegs();
             }
 
             if (m_segs[0] == null) {
