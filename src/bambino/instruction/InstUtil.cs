@@ -14,7 +14,7 @@ namespace bambino.instruction
 	public class InstUtil
 	{
 	
-		public const int NOT_ENOUGH_DATA = -2147483648;
+		public const int NOT_ENOUGH_DATA = int.MinValue;
 	
 		// pedestrian junction forms: left right straight 
 		private const int LEFT = 0;
@@ -133,12 +133,12 @@ namespace bambino.instruction
 		{
 			StringBuilder result = new StringBuilder(); //$NON-NLS-1$
 	
-			if ((firstSegName != null) && (firstSegName.m_nameOffset != -1))
+			if ((firstSegName != null) && (firstSegName.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET))
 			{
 				addFullNameOfStreetToSB(firstSegName, result);
 			}
 	
-			if ((secSegName != null) && (secSegName.m_nameOffset != -1))
+			if ((secSegName != null) && (secSegName.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET))
 			{
 				result.Append("/"); //$NON-NLS-1$
 				addFullNameOfStreetToSB(secSegName, result);
@@ -255,17 +255,17 @@ namespace bambino.instruction
 				length = 0;
 			}
 			
-			if ((roadType == 4 || roadType == 3)
+			if ((roadType == Junction.RT_HIGHWAY_TO_HIGHWAY || roadType == Junction.RT_HIGHWAY_TO_NORMAL)
 					&& exitSegName != null 
 					&& !(exitSegName.getName().Equals("")))
 			{
-				junctionDirection = 13;
+				junctionDirection = Junction.STRAIGHT;
 			}
 			
 			// for composite with confusing command return to non composite
 			if(isComposite) {
 				if(isCompositeConfusing) {
-					distanceCode = 2;
+					distanceCode = Instruction.DC_PREPARE;
 					isComposite = false;
 				}
 			}
@@ -282,9 +282,9 @@ namespace bambino.instruction
 				action.m_numSoundFiles += instructionSoundFiles.Length;
 			}
 
-			if (roadType == 4 || roadType == 3)
+			if (roadType == Junction.RT_HIGHWAY_TO_HIGHWAY || roadType == Junction.RT_HIGHWAY_TO_NORMAL)
 			{
-				if (exitSegName != null && exitSegName.m_nameOffset != -1)
+				if (exitSegName != null && exitSegName.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET)
 				{
 					int[] roadNumberSounds = SoundTranslator.getRoadNumber(exitSegName.getName());
 					if (roadNumberSounds != null)
@@ -302,12 +302,12 @@ namespace bambino.instruction
 			if (junctionType != Junction.JT_DESTINATION)
 			{
 				// add primary and secondary names, direction not supported in voice files
-				if (firstSegName != null && firstSegName.m_nameOffset != -1)
+				if (firstSegName != null && firstSegName.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET)
 				{
 					if (isPossibleToPronounceName(firstSegName))
 					{
 						// prepare SOUND INFO
-						if (junctionType == 4 && isStayingOnSameRoadName == true)
+						if (junctionType == Junction.JT_BIFURCATION && isStayingOnSameRoadName == true)
 						{
 							addONSound(action);
 						}
@@ -330,7 +330,7 @@ namespace bambino.instruction
 					}
 					else if (firstSegName.isSoundAvailable())
 					{
-						if (junctionType == 4 && isStayingOnSameRoadName == true)
+						if (junctionType == Junction.JT_BIFURCATION && isStayingOnSameRoadName == true)
 						{
 							addONSound(action);
 						}
@@ -492,7 +492,7 @@ namespace bambino.instruction
 		
 		public static bool isHighway(Segment seg)
 		{
-			return seg.m_roadType <= 2;
+			return seg.m_roadType <= InstConf.MIN_HIGHWAY_ROAD_TYPE;
 		}
 
 		internal static int getMapMargins(Junction junction)
@@ -534,9 +534,9 @@ namespace bambino.instruction
 			bool isHighwayBifurcation = false;
 			if (junction.m_junctionType == Junction.JT_BIFURCATION)
 			{
-				if (junction.m_roadTypes == 4
-						|| junction.m_roadTypes == 3
-						|| junction.m_roadTypes == 2)
+				if (junction.m_roadTypes == Junction.RT_HIGHWAY_TO_HIGHWAY
+						|| junction.m_roadTypes == Junction.RT_HIGHWAY_TO_NORMAL
+						|| junction.m_roadTypes == Junction.RT_NORMAL_TO_HIGHWAY)
 				{
 					isHighwayBifurcation = true;
 				}
@@ -560,7 +560,7 @@ namespace bambino.instruction
 				if (ret == RepositoryError.SUCCESS)
 				{
 					officialName = s_workSeg.getName(Segment.SegName.PRIMARY);
-					if ((officialName != null) && (officialName.m_nameOffset != -1))
+					if ((officialName != null) && (officialName.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET))
 					{
 						logicSegID = s_workSeg.m_rID;
 					}
@@ -568,13 +568,13 @@ namespace bambino.instruction
 					{
 						//There is no "real" official name, get the street name
 						officialName = s_workSeg.getName(Segment.SegName.STREET);
-						if ((officialName != null) && (officialName.m_nameOffset != -1))
+						if ((officialName != null) && (officialName.m_nameOffset != Segment.ILLEGAL_NAME_OFFSET))
 						{
 							logicSegID = s_workSeg.m_rID;
 						}
 					}
 				
-					if ((officialName == null || (officialName.m_nameOffset == -1)))
+					if ((officialName == null || (officialName.m_nameOffset == Segment.ILLEGAL_NAME_OFFSET)))
 					{
 						if (s_workLink.m_isFullLink)
 						{
@@ -586,7 +586,7 @@ namespace bambino.instruction
 				}
 			}
 			while ((ret == RepositoryError.SUCCESS) && s_workLink.m_isFullLink
-					&& ((officialName == null) || officialName.m_nameOffset == -1));
+					&& ((officialName == null) || officialName.m_nameOffset == Segment.ILLEGAL_NAME_OFFSET));
 	
 			if (logicSegID == 0 && linkID != 0 && !repository.isDestinationLink(linkID))
 			{
@@ -673,7 +673,7 @@ namespace bambino.instruction
 	
 			if (junctionType == Junction.JT_DESTINATION)
 			{
-				if (distanceCode == 1 && !isComposite)
+				if (distanceCode == Instruction.DC_NOW && !isComposite)
 				{
 					switch (destinationSide)
 					{
@@ -728,18 +728,18 @@ namespace bambino.instruction
 			bool localIsComposite = isComposite;
 			switch (junctionType)
 			{
-				case 1: 
+				case Junction.JT_NORMAL: 
 					key |= CASE2;
 					break;
-				case 2: 
+				case Junction.JT_ROUNDABOUT: 
 					localIsComposite = false; // temporarily disable composite
 					key |= CASE3;
 					break;
-				case 3: 
+				case Junction.JT_T_JUNCTION: 
 					localIsComposite = false; // temporarily disable composite
 					key |= CASE5;
 					break;
-				case 4: 
+				case Junction.JT_BIFURCATION: 
 					key |= CASE4;
 					break;
 				case Junction.JT_DESTINATION: 
@@ -750,16 +750,16 @@ namespace bambino.instruction
 			
 			switch (roadType)
 			{
-				case 1:
+				case Junction.RT_NORMAL_TO_NORMAL:
 					key |= (1 << 4);
 					break;
-				case 2:
+				case Junction.RT_NORMAL_TO_HIGHWAY:
 					key |= (2 << 4);
 					break;
-				case 3:
+				case Junction.RT_HIGHWAY_TO_NORMAL:
 					key |= (3 << 4);
 					break;
-				case 4:
+				case Junction.RT_HIGHWAY_TO_HIGHWAY:
 					localIsComposite = false;
 					key |= (4 << 4);
 					break;
@@ -768,7 +768,7 @@ namespace bambino.instruction
 					break;
 			}
 			
-			if (junctionType == 2 && (!isPedestrian))
+			if (junctionType == Junction.JT_ROUNDABOUT && (!isPedestrian))
 			{
 				key |= ((raExitNumber & 0xf) << 8);
 			}
@@ -776,10 +776,10 @@ namespace bambino.instruction
 			{
 				switch (junctionDirection)
 				{
-					case 13: 
+					case Junction.STRAIGHT: 
 						key |= (1 << 16);
 						break;
-					case 14: 
+					case Junction.LEFT: 
 						if (localIsComposite)
 						{
 							key |= (5 << 16);
@@ -789,7 +789,7 @@ namespace bambino.instruction
 							key |= (2 << 16);
 						}
 						break;
-					case 15: 
+					case Junction.RIGHT: 
 						if (localIsComposite)
 						{
 							key |= (6 << 16);
@@ -799,7 +799,7 @@ namespace bambino.instruction
 							key |= (3 << 16);
 						}
 						break;
-					case 16: 
+					case Junction.U_TURN: 
 						key |= (4 << 16);
 						break;
 				}
@@ -1387,7 +1387,7 @@ namespace bambino.instruction
 		public static int calcSpeed(LCResult pos, int currentSpeed) 
 		{
 			int speed = currentSpeed;
-			if (pos.m_status == 1 || pos.m_status == 4)
+			if (pos.m_status == LCResult.LCSTATUS_OK || pos.m_status == LCResult.LCSTATUS_OPERATIONAL_DATA_NEEDED)
 			{
 				if (pos.m_velocity != 0 || currentSpeed != 0)
 				{ // we got new information from the GPS

@@ -225,13 +225,13 @@ namespace bambino.instruction
 		public virtual int getInstructionState(int retVal)
 		{
 			int ret = -1;
-			if (retVal == Junction.ST_CREATED || retVal == -4)
+			if (retVal == Junction.ST_CREATED || retVal == Junction.ST_NO_DATA_ROLLING)
 			{
 				ret = Junction.ST_CREATED;
 			}
 			else
 			{
-				if (retVal == -2)
+				if (retVal == Junction.ST_BORDER)
 				{
 					ret = -4;
 				}
@@ -403,32 +403,32 @@ namespace bambino.instruction
 			{
 				case 1:
 
-					confusingDist = 35;
+					confusingDist = InstConf.MAX_UTURN_MERGE_DIST_MAJOR_HWY;
 
 					break;
 				case 2:
 
-					confusingDist = 35;
+					confusingDist = InstConf.MAX_UTURN_MERGE_DIST_HWY;
 
 					break;
 				case 3:
 
-					confusingDist = 30;
+					confusingDist = InstConf.MAX_UTURN_MERGE_DIST_SEC_HWY;
 
 					break;
 				case 4:
 
-					confusingDist = 30;
+					confusingDist = InstConf.MAX_UTURN_MERGE_DIST_MAIN_ROAD;
 
 					break;
 				case 5:
 
-					confusingDist = 25;
+					confusingDist = InstConf.MAX_UTURN_MERGE_DIST_STREET;
 
 					break;
 				default:
 
-					confusingDist = 25;
+					confusingDist = InstConf.MAX_UTURN_MERGE_DIST_STREET;
 
 					break;
 
@@ -1115,7 +1115,7 @@ namespace bambino.instruction
 		{
 			ensureInstCapacity(emptyInst, actionIndex + 1);
 
-			emptyInst.m_actions[actionIndex].m_actionType = NT_BRANCH_TEXT_NEG; // that is the value of Action.DESTINATION;
+			emptyInst.m_actions[actionIndex].m_actionType = Action.DESTINATION;
 			emptyInst.m_actions[actionIndex].m_distToDest = juncDistToDest < InstConf.MIN_DIST_TO_DEST ? InstConf.MIN_DIST_TO_DEST : juncDistToDest;
 			emptyInst.m_actions[actionIndex].m_juncDistToDest = juncDistToDest;
 			actionIndex++;
@@ -1180,11 +1180,11 @@ namespace bambino.instruction
 			int junctionType = junction.m_junctionType;
 
 			// checks if we want to skip pressing
-			if (!isPedestrian && junction.m_junctionType == 3)
+			if (!isPedestrian && junction.m_junctionType == Junction.JT_T_JUNCTION)
 			{
 				if (distanceCode == Instruction.DC_NOW || distanceCode == Instruction.DC_PREPARE)
 				{
-					junctionType = 1;
+					junctionType = Junction.JT_NORMAL;
 				}
 			}
 
@@ -1275,7 +1275,7 @@ namespace bambino.instruction
 				actionIndex++;
 			}
 				// Add Prepare sound depends on range
-			else if (coverageBeforeJunction >= minDist * InstConf.PREPARE_SOUND_DIST_PERCENTAGE / 100 && junction.m_junctionType != Junction.JT_DESTINATION && junction.m_direction != 16)
+			else if (coverageBeforeJunction >= minDist * InstConf.PREPARE_SOUND_DIST_PERCENTAGE / 100 && junction.m_junctionType != Junction.JT_DESTINATION && junction.m_direction != Junction.U_TURN)
 			{
 				int diff = minDist * InstConf.PREPARE_SOUND_DIST_PERCENTAGE / 100;
 				int endPosition = junction.m_junctionDistance + diff;
@@ -2257,7 +2257,7 @@ namespace bambino.instruction
 					}
 					int startRange = junction.m_startCoverageDistance;
 					int endRange = junc.m_endDistance;
-					if (junc.m_junctionType == 4)
+					if (junc.m_junctionType == Junction.JT_BIFURCATION)
 					{
 						endRange -= SC_FIRST_ALERT_DISTANCE;
 					}
@@ -2823,7 +2823,7 @@ namespace bambino.instruction
 				m_firstSegID = 0;
 
 				m_shieldNameType = Segment.SegName.ILLEGAL;
-				m_shieldSegID = 0;
+				m_shieldSegID = Segment.EID_DEFAULT;
 			}
 
 			public virtual string tmToString()

@@ -74,7 +74,7 @@ namespace bambino.instruction {
         #endregion types
 
         // command instructions
-        internal const int UNLIMITED_COMP_DIST = 2147483647,
+        internal const int UNLIMITED_COMP_DIST = int.MaxValue,
                     STT_KEEP_JUNCTION = 1,
                     STT_IGNORE_UTURN_JUNCTION_IN_CORIDOR = 2,
                     STT_IGNORE_JUNCTION_WITH_LOW_VISIBILITY = 3;
@@ -131,7 +131,7 @@ namespace bambino.instruction {
             m_isValid = true;
             
             bool destFoundFlag = false;
-            int stat = ST_CREATED;
+            int stat = RepositoryError.SUCCESS;
             int linkID = startLinkID;
             int totalCoveredDist = 0, curCoveredDist = 0;
             int retStat = ST_ERR;
@@ -140,14 +140,14 @@ namespace bambino.instruction {
             Link tempLink = m_pool.getLink();
             stat = m_repository.fillLink(linkID, tempLink);
             
-            if (stat == ST_CREATED) {
+            if (stat == RepositoryError.SUCCESS) {
                 m_startCoverageDistance = tempLink.m_distanceToDestination;
                 m_lastLeftDistance = m_startCoverageDistance;
                 m_lastRightDistance = m_startCoverageDistance;
                 while (!destFoundFlag) {
                     tempStat = ST_CREATED;
                     stat = m_repository.fillLink(linkID, tempLink);
-                    if (stat != ST_CREATED) {
+                    if (stat != RepositoryError.SUCCESS) {
                         break;
                     }
 
@@ -176,7 +176,7 @@ namespace bambino.instruction {
                     }
 
                     Segment linkSeg = m_pool.getSegment();
-                    if (m_repository.fillSegmentWithNames(tempLink.m_linkID, linkSeg) != ST_CREATED) {
+                    if (m_repository.fillSegmentWithNames(tempLink.m_linkID, linkSeg) != RepositoryError.SUCCESS) {
                         m_pool.returnSegmentToPool(linkSeg);
                         break;
                     }
@@ -197,7 +197,7 @@ namespace bambino.instruction {
                             m_coveredLinksList.addElement(tempLink.m_linkID);
                             linkID = tempLink.m_nextLink;
                             stat = m_repository.fillLink(linkID, tempLink);
-                            if (stat != ST_CREATED) {
+                            if (stat != RepositoryError.SUCCESS) {
                                 stp_jct_flag = true;
                                 break;
                             }
@@ -228,8 +228,8 @@ namespace bambino.instruction {
                         Segment firstParSeg = m_pool.getSegment();
                         Segment lastParSeg = m_pool.getSegment();
 
-                        if ((m_repository.fillSegmentWithNames(m_firstParticipentLink.m_linkID, firstParSeg) == ST_CREATED) && 
-                            (m_repository.fillSegmentWithNames(m_lastParticipentLink.m_linkID, lastParSeg) == ST_CREATED)) {
+                        if ((m_repository.fillSegmentWithNames(m_firstParticipentLink.m_linkID, firstParSeg) == RepositoryError.SUCCESS) && 
+                            (m_repository.fillSegmentWithNames(m_lastParticipentLink.m_linkID, lastParSeg) == RepositoryError.SUCCESS)) {
                             calculateHasRoadChanged(m_firstParticipentLink, firstParSeg, m_lastParticipentLink);
                             calculateJunctionType(m_firstParticipentLink, firstParSeg, m_lastParticipentLink, lastParSeg);
                             calculateRoadTypes(m_firstParticipentLink, m_firstParticipentLink.m_linkID, m_lastParticipentLink.m_linkID);
@@ -253,7 +253,7 @@ namespace bambino.instruction {
                             destFoundFlag = true;
                         } else {
                             int discardedLinkID = discardJunction();
-                            if (m_repository.fillLink(discardedLinkID, tempLink) != ST_CREATED) {
+                            if (m_repository.fillLink(discardedLinkID, tempLink) != RepositoryError.SUCCESS) {
                                 break;
                             }
                         }
@@ -277,7 +277,7 @@ namespace bambino.instruction {
             m_pool.returnLinkToPool(tempLink);
 
             if (!destFoundFlag) {
-                if (useRollingRoute && m_repository.hasFullRoute() && (stat == -3)) {
+                if (useRollingRoute && m_repository.hasFullRoute() && (stat == RepositoryError.DATA_NOT_ARRIVED)) {
                     retStat = ST_NO_DATA_ROLLING;
                 } else {
                     reset();
@@ -286,7 +286,7 @@ namespace bambino.instruction {
 
             if (destFoundFlag) {
                 retStat = ST_CREATED;
-                bool res = (InstUtil.getLogicNameSegID(m_lastParticipentLink, m_repository) == Int32.MinValue);
+                bool res = (InstUtil.getLogicNameSegID(m_lastParticipentLink, m_repository) == InstUtil.NOT_ENOUGH_DATA);
                 if (res) {
                     retStat = ST_ERR;
                     reset();
@@ -321,7 +321,7 @@ namespace bambino.instruction {
                 int lastLinkId = m_participantLinksList.m_linksIDsArr[m_participantLinksList.m_numActualLinks - 1];
                 int lastLinkStat = m_repository.fillLink(lastLinkId, m_lastParticipentLink);
 
-                if (firstLinkStat != ST_CREATED || lastLinkStat != ST_CREATED) {
+                if (firstLinkStat != RepositoryError.SUCCESS || lastLinkStat != RepositoryError.SUCCESS) {
                     return false;
                 }
             }
@@ -551,7 +551,7 @@ namespace bambino.instruction {
             m_visibilityLevel = (nextJunc.m_visibilityLevel > m_visibilityLevel) ? nextJunc.m_visibilityLevel : m_visibilityLevel;
 
             Segment firstParSeg = pool.getSegment();
-            if (m_repository.fillSegmentWithNames(m_firstParticipentLink.m_linkID, firstParSeg) == ST_CREATED) {
+            if (m_repository.fillSegmentWithNames(m_firstParticipentLink.m_linkID, firstParSeg) == RepositoryError.SUCCESS) {
                 calculateHasRoadChanged(m_firstParticipentLink, firstParSeg, m_lastParticipentLink);
             }
             pool.returnSegmentToPool(firstParSeg);
@@ -614,7 +614,7 @@ namespace bambino.instruction {
                         if (curDist <= extraDistToAdd) {
                             m_coveredLinksList.addElement(lastLinkID);
                             ret += 1;
-                            m_lastLinkCoveredDist = lastSegLength - 7;
+                            m_lastLinkCoveredDist = lastSegLength - InstConf.DELTA_DISTANCE_ON_LAST_COVERED_LINK;
                             break;
                         } else {
                             m_coveredLinksList.addElement(lastLinkID);
