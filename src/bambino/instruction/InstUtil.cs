@@ -77,7 +77,7 @@ namespace bambino.instruction
 					}
 					if (isDigitsOnly)
 					{
-						result = Translator.getText((int)TextIndexes.INSTRUCTION_ROAD_PREFIX, "<target>", streetName);
+						result = Translator.getText(TextIndexes.INSTRUCTION_ROAD_PREFIX, "<target>", streetName);
 					}
 				}
 			}
@@ -307,7 +307,7 @@ namespace bambino.instruction
 					if (isPossibleToPronounceName(firstSegName))
 					{
 						// prepare SOUND INFO
-						if (junctionType == Junction.JT_BIFURCATION && isStayingOnSameRoadName == true)
+						if (junctionType == Junction.JT_BIFURCATION && isStayingOnSameRoadName)
 						{
 							addONSound(action);
 						}
@@ -330,7 +330,7 @@ namespace bambino.instruction
 					}
 					else if (firstSegName.isSoundAvailable())
 					{
-						if (junctionType == Junction.JT_BIFURCATION && isStayingOnSameRoadName == true)
+						if (junctionType == Junction.JT_BIFURCATION && isStayingOnSameRoadName)
 						{
 							addONSound(action);
 						}
@@ -632,7 +632,7 @@ namespace bambino.instruction
 					int raExitNumber, int distanceCode, bool isComposite, int destinationSide)
 		{
 			int temporalKey = 0;
-			switch ((int)(sbyte)(distanceCode & 0x000000ff))
+			switch ((sbyte)(distanceCode & 0x000000ff))
 			{
 				//default   do nothing - non of the flags are set
 				//distance over 3 km, comparison is done on signed int
@@ -917,7 +917,7 @@ namespace bambino.instruction
 				switch (segName.m_direction)
 				{
 					case Segment.SegName.DIRECTION_WEST: 
-						directionText = Translator.getText((int)TextIndexes.DIRECTION_WEST);
+						directionText = Translator.getText(TextIndexes.DIRECTION_WEST);
 						if ((directionText != null) && (directionText.Length > 0))
 						{
 							sb.Append(" "); //$NON-NLS-1$
@@ -925,7 +925,7 @@ namespace bambino.instruction
 						}
 						break;
 					case Segment.SegName.DIRECTION_SOUTH: 
-						directionText = Translator.getText((int)TextIndexes.DIRECTION_SOUTH);
+						directionText = Translator.getText(TextIndexes.DIRECTION_SOUTH);
 						if ((directionText != null) && (directionText.Length > 0))
 						{
 							sb.Append(" "); //$NON-NLS-1$
@@ -933,7 +933,7 @@ namespace bambino.instruction
 						}
 						break;
 					case Segment.SegName.DIRECTION_NORTH: 
-						directionText = Translator.getText((int)TextIndexes.DIRECTION_NORTH);
+						directionText = Translator.getText(TextIndexes.DIRECTION_NORTH);
 						if ((directionText != null) && (directionText.Length > 0))
 						{
 							sb.Append(" "); //$NON-NLS-1$
@@ -941,7 +941,7 @@ namespace bambino.instruction
 						}
 						break;
 					case Segment.SegName.DIRECTION_EAST: 
-						directionText = Translator.getText((int)TextIndexes.DIRECTION_EAST);
+						directionText = Translator.getText(TextIndexes.DIRECTION_EAST);
 						if ((directionText != null) && (directionText.Length > 0))
 						{
 							sb.Append(" "); //$NON-NLS-1$

@@ -462,8 +462,7 @@ namespace bambino.instruction
 			emptyInst.m_isDummyInstruction = true;
 
 			int index = 0;
-			Junction curJunc = null;
-			curJunc = junction;
+			Junction curJunc = junction;
 			while (curJunc != null && curJunc.m_isValid)
 			{
 				emptyInst.m_juncsDistToDestination[index] = curJunc.m_junctionDistance;
@@ -1587,7 +1586,7 @@ namespace bambino.instruction
 			int tResult = m_repository.fillLink(junction.m_participantLinksList.m_linksIDsArr[tLinkIndex], tLink);
 			bool tFound = false;
 			bool tSuccess = true;
-			while (tResult == Segment.SUCCESS && (!tFound && tSuccess != false))
+			while (tResult == Segment.SUCCESS && (!tFound && tSuccess))
 			{ // getting nulls...
 				tSuccess = false;
 				if (tLink.m_numSuccessors < InstConf.NORMAL_NUM_SUCCESSORS)
@@ -1649,8 +1648,7 @@ namespace bambino.instruction
 			int[] ret = new int[4];
 
 			bool endsAtDestination = false;
-			int tempIndex = junction.m_coveredLinksList.indexOfLinkInArray(junction.m_firstParticipentLink.m_linkID);
-			int linkIDIndex = tempIndex;
+			int linkIDIndex = junction.m_coveredLinksList.indexOfLinkInArray(junction.m_firstParticipentLink.m_linkID);
 			int tDistance = 0;
 			int tLinkID = junction.m_coveredLinksList.m_linksIDsArr[linkIDIndex];
 			tDistance = junction.m_junctionType == Junction.JT_DESTINATION ? m_repository.checkDestinationPositionOnLink(tLinkID) : m_repository.calcSegmentLength(tLinkID);
@@ -1673,9 +1671,8 @@ namespace bambino.instruction
 
 			if (!endsAtDestination)
 			{
-				Junction j = null;
+				Junction j = junction;
 				int tLastLinkID = 0;
-				j = junction;
 				for (; j != null && j.m_isValid; j = j.m_nextJunction)
 				{
 					tLastLinkID = j.m_lastParticipentLink.m_linkID;
@@ -1691,13 +1688,7 @@ namespace bambino.instruction
 
 				if (endsAtDestination)
 				{
-					try
-					{
-						ret[2] = tLastLinkID;
-					}
-					catch (System.Exception)
-					{
-					}
+					ret[2] = tLastLinkID;
 
 					if (m_repository.isDestinationLink(tLastLinkID))
 					{
@@ -2599,8 +2590,7 @@ namespace bambino.instruction
 
 			if (lastSegID > 0 && m_repository.fillSegmentWithNames(lastSegID, tWorkSeg) == Segment.SUCCESS)
 			{
-				int tActionMask = 0;
-				tActionMask |= Instruction.NT_SOUND_FIRST;
+				int tActionMask = Instruction.NT_SOUND_FIRST;
 				calcActInfoBasedOnAGivenSegment(tActionMask, currJunc, tWorkSeg, tActionsInfo);
 
 				string nameOfSegmentOnJuncSegment = null;

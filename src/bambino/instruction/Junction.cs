@@ -136,7 +136,6 @@ namespace bambino.instruction {
             int totalCoveredDist = 0, curCoveredDist = 0;
             int retStat = ST_ERR;
             int tempStat = ST_CREATED;
-            bool intHasInstructionFlag;
             Link tempLink = m_pool.getLink();
             stat = m_repository.fillLink(linkID, tempLink);
             
@@ -183,8 +182,7 @@ namespace bambino.instruction {
 
                     updateJunctionRoadsInfoBasedOnLink(tempLink, linkSeg);
 
-                    intHasInstructionFlag = tempLink.m_ibHasInstruction;
-                    if (intHasInstructionFlag) {
+                    if (tempLink.m_ibHasInstruction) {
                         m_pool.returnSegmentToPool(linkSeg);
                         m_participantLinksList.addElement(tempLink.m_linkID);
                         m_startDistance = tempLink.m_distanceToDestination;
@@ -286,8 +284,7 @@ namespace bambino.instruction {
 
             if (destFoundFlag) {
                 retStat = ST_CREATED;
-                bool res = (InstUtil.getLogicNameSegID(m_lastParticipentLink, m_repository) == InstUtil.NOT_ENOUGH_DATA);
-                if (res) {
+                if (InstUtil.getLogicNameSegID(m_lastParticipentLink, m_repository) == InstUtil.NOT_ENOUGH_DATA) {
                     retStat = ST_ERR;
                     reset();
                 }
