@@ -12,8 +12,8 @@ using Action = bambino.common.instruction.Action;
 
 namespace bambino.tests
 {
-	/// <summary>One test for each job the library offers its caller.</summary>
-	public class JobTests
+	/// <summary>One test for each service the library offers its caller.</summary>
+	public class LibraryTests
 	{
 		[Fact]
 		public void buildsTheInstructionOfATurn()
