@@ -1138,8 +1138,8 @@ namespace bambino.instruction
 			{
 				ensureInstCapacity(inst, actionIndex + 1);
 				//distance can't be negative
-				int t_distance = juncDistance < InstConf.MIN_DIST_TO_DEST ? InstConf.MIN_DIST_TO_DEST : juncDistance;
-				addTextAction(inst, Translator.getText(Translator.BuildText_RoadChangeNow), t_distance, actionIndex, juncDistance);
+				int tDistance = juncDistance < InstConf.MIN_DIST_TO_DEST ? InstConf.MIN_DIST_TO_DEST : juncDistance;
+				addTextAction(inst, Translator.getText(Translator.BuildText_RoadChangeNow), tDistance, actionIndex, juncDistance);
 				actionIndex++;
 			}
 

@@ -190,13 +190,13 @@ namespace bambino.instruction {
                         m_junctionDistance = m_junctionDistance < 0 ? 0 : m_junctionDistance;
 
                         int count = tempLink.m_ibNumParticipantLinks;
-                        bool stp_jct_flag = false;
+                        bool stopJunctionFlag = false;
                         for (int i = 0; i < (count - 1); ++i) {
                             m_coveredLinksList.addElement(tempLink.m_linkID);
                             linkID = tempLink.m_nextLink;
                             stat = m_repository.fillLink(linkID, tempLink);
                             if (stat != RepositoryError.SUCCESS) {
-                                stp_jct_flag = true;
+                                stopJunctionFlag = true;
                                 break;
                             }
 
@@ -205,7 +205,7 @@ namespace bambino.instruction {
                                     m_participantLinksList.addElement(tempLink.m_linkID);
                                     break;
                                 }
-                                stp_jct_flag = true;
+                                stopJunctionFlag = true;
                                 break;
                             }
                             m_participantLinksList.addElement(tempLink.m_linkID);
@@ -213,7 +213,7 @@ namespace bambino.instruction {
 
                         }
 
-                        if (stp_jct_flag) {
+                        if (stopJunctionFlag) {
                             break;
                         }
                         m_endDistance = tempLink.m_distanceToDestination;
