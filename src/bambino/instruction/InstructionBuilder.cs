@@ -11,6 +11,7 @@ namespace bambino.instruction
 	using MapActionData = bambino.common.instruction.MapActionData;
 	using GeomUtils = bambino.common.util.GeomUtils;
 	using Params = bambino.common.util.Params;
+	using SoundIndexes = bambino.common.util.SoundIndexes;
 	using SoundTranslator = bambino.common.util.SoundTranslator;
 	using TopologyUtil = bambino.common.util.TopologyUtil;
 	using Translator = bambino.common.util.Translator;
@@ -18,6 +19,7 @@ namespace bambino.instruction
 	using LCResult = bambino.common.lc.LCResult;
 	using IRepository = bambino.common.repository.IRepository;
 	using Link = bambino.common.repository.Link;
+	using RepositoryError = bambino.common.repository.RepositoryError;
 	using Segment = bambino.common.repository.Segment;
 	using SpeedCamEvent = bambino.common.repository.SpeedCamEvent;
 
@@ -501,7 +503,7 @@ namespace bambino.instruction
 
 				Segment workingSeg1 = pool.getSegment();
 				ensureInstCapacity(emptyInst, 2);
-				if (m_repository.fillSegmentWithNames(lastLinkID, workingSeg1) == Segment.SUCCESS)
+				if (m_repository.fillSegmentWithNames(lastLinkID, workingSeg1) == RepositoryError.SUCCESS)
 				{
 					actionsInfo.reset();
 					calcActInfoBasedOnAGivenSegment(Instruction.NT_TEXT, junction, workingSeg1, actionsInfo);
@@ -1586,7 +1588,7 @@ namespace bambino.instruction
 			int tResult = m_repository.fillLink(junction.m_participantLinksList.m_linksIDsArr[tLinkIndex], tLink);
 			bool tFound = false;
 			bool tSuccess = true;
-			while (tResult == Segment.SUCCESS && (!tFound && tSuccess))
+			while (tResult == RepositoryError.SUCCESS && (!tFound && tSuccess))
 			{ // getting nulls...
 				tSuccess = false;
 				if (tLink.m_numSuccessors < InstConf.NORMAL_NUM_SUCCESSORS)
@@ -1734,7 +1736,7 @@ namespace bambino.instruction
 				if (j.m_junctionType == Junction.JT_DESTINATION)
 				{
 					int destLink = j.m_firstParticipentLink.m_linkID;
-					if (m_repository.fillSegment(destLink, workingSeg) == Segment.SUCCESS)
+					if (m_repository.fillSegment(destLink, workingSeg) == RepositoryError.SUCCESS)
 					{
 						int destPos = m_repository.checkDestinationPositionOnLink(destLink);
 						int[] pos = TopologyUtil.getPositionFromLinkDistance(workingSeg, destLink > 0, destPos);
@@ -1760,7 +1762,7 @@ namespace bambino.instruction
 					for (int i = 0; i < j.m_participantLinksList.m_numActualLinks; i++)
 					{
 						tLinkID = j.m_participantLinksList.m_linksIDsArr[i];
-						if (m_repository.fillSegment(tLinkID, workingSeg) == Segment.SUCCESS)
+						if (m_repository.fillSegment(tLinkID, workingSeg) == RepositoryError.SUCCESS)
 						{
 							if (workingSeg.m_visualType == Segment.VT_ROUNDABOUT)
 							{
@@ -1789,7 +1791,7 @@ namespace bambino.instruction
 					}
 					Link tLink = pool.getLink();
 					int tResult = m_repository.fillLink(j.m_participantLinksList.m_linksIDsArr[j.m_participantLinksList.m_numActualLinks - 2], tLink);
-					for (; tResult == Segment.SUCCESS && junctionPointsCount < InstConf.MAX_ROUNDABOUTS_POINTS; junctionPointsCount++)
+					for (; tResult == RepositoryError.SUCCESS && junctionPointsCount < InstConf.MAX_ROUNDABOUTS_POINTS; junctionPointsCount++)
 					{
 						bool tFound = false;
 						for (int i = 0; i < tLink.m_numSuccessors; i++)
@@ -1797,7 +1799,7 @@ namespace bambino.instruction
 							if (tLink.m_isPhysicallyConnected[i] && tLink.m_isAccessible[i])
 							{
 								tResult = m_repository.fillSegment(tLink.m_successors[i], workingSeg);
-								if (tResult == Segment.SUCCESS && workingSeg.m_visualType == Segment.VT_ROUNDABOUT)
+								if (tResult == RepositoryError.SUCCESS && workingSeg.m_visualType == Segment.VT_ROUNDABOUT)
 								{
 									tFound = true;
 									tResult = m_repository.fillLink(tLink.m_successors[i], tLink);
@@ -1805,7 +1807,7 @@ namespace bambino.instruction
 								}
 							}
 						}
-						if (!(tResult == Segment.SUCCESS && tFound && !j.m_participantLinksList.isLinkIdInArray(tLink.m_linkID)))
+						if (!(tResult == RepositoryError.SUCCESS && tFound && !j.m_participantLinksList.isLinkIdInArray(tLink.m_linkID)))
 						{
 							break;
 						}
@@ -1830,7 +1832,7 @@ namespace bambino.instruction
 					for (int i = j.m_participantLinksList.m_numActualLinks - 2; i >= 0; i--)
 					{
 						int tLinkID = j.m_participantLinksList.m_linksIDsArr[i];
-						if (m_repository.fillSegment(tLinkID, workingSeg) == Segment.SUCCESS)
+						if (m_repository.fillSegment(tLinkID, workingSeg) == RepositoryError.SUCCESS)
 						{
 							if (tLinkID > 0)
 							{
@@ -1875,7 +1877,7 @@ namespace bambino.instruction
 			Segment workingSeg = pool.getSegment();
 			int tLinkID = junction.m_firstParticipentLink.m_linkID;
 			int tResult = m_repository.fillSegment(tLinkID, workingSeg);
-			if (tResult == Segment.SUCCESS)
+			if (tResult == RepositoryError.SUCCESS)
 			{
 				int tPos1 = 0;
 				int tPos2 = 0;
@@ -2026,7 +2028,7 @@ namespace bambino.instruction
 							instructions.Add(nextInstruction);
 						}
 
-						if (nextInstruction.m_numCoveredLinks > 0 && m_repository.fillLink(nextInstruction.m_coveredLinks[nextInstruction.m_numCoveredLinks - 1],lastLink) == Segment.SUCCESS && lastLink.m_isFullLink)
+						if (nextInstruction.m_numCoveredLinks > 0 && m_repository.fillLink(nextInstruction.m_coveredLinks[nextInstruction.m_numCoveredLinks - 1],lastLink) == RepositoryError.SUCCESS && lastLink.m_isFullLink)
 						{
 							lastOffset = nextInstruction.m_distOnLastCoveredLink;
 							if (lastOffset != -1 && lastOffset < m_repository.calcSegmentLength(nextInstruction.m_coveredLinks[nextInstruction.m_numCoveredLinks - 1]))
@@ -2338,7 +2340,7 @@ namespace bambino.instruction
 			newAction.m_distToDest = cameraDistToDest + distToCamera;
 			newAction.m_juncDistToDest = juncDistToDest;
 			newAction.m_priority = priority;
-			newAction.m_soundFiles[newAction.m_numSoundFiles++] = SoundTranslator.getSound(SoundTranslator.SpeedCameraAhead);
+			newAction.m_soundFiles[newAction.m_numSoundFiles++] = SoundTranslator.getSound(SoundIndexes.SPEED_CAMERA_AHEAD);
 			newAction.m_soundFiles[newAction.m_numSoundFiles++] = SoundTranslator.getSound(soundKey);
 			newAction.m_startAllowedRange = startAllowedRange;
 			newAction.m_endAllowedRange = newAction.m_distToDest - SC_RANGE_EXTRA_DISTANCE;
@@ -2367,7 +2369,7 @@ namespace bambino.instruction
 		{
 			bool isForward = currJunc.m_firstParticipentLink.m_linkID > 0;
 
-			if (m_repository.fillSegmentWithNames(currJunc.m_firstParticipentLink.m_segID, signLayerWorkSeg) == Segment.SUCCESS && m_repository.fillSegmentWithNames(currJunc.m_lastParticipentLink.m_segID, streetLayerWorkSeg) == Segment.SUCCESS)
+			if (m_repository.fillSegmentWithNames(currJunc.m_firstParticipentLink.m_segID, signLayerWorkSeg) == RepositoryError.SUCCESS && m_repository.fillSegmentWithNames(currJunc.m_lastParticipentLink.m_segID, streetLayerWorkSeg) == RepositoryError.SUCCESS)
 			{
 				int nameTypesMask = getSegmentSignNamesMask(signLayerWorkSeg);
 
@@ -2399,7 +2401,7 @@ namespace bambino.instruction
 		{
 			bool isForward = currJunc.m_firstParticipentLink.m_linkID > 0;
 
-			if (m_repository.fillSegmentWithNames(currJunc.m_firstParticipentLink.m_segID, signLayerWorkSeg) == Segment.SUCCESS && m_repository.fillSegmentWithNames(currJunc.m_lastParticipentLink.m_segID, streetLayerWorkSeg) == Segment.SUCCESS)
+			if (m_repository.fillSegmentWithNames(currJunc.m_firstParticipentLink.m_segID, signLayerWorkSeg) == RepositoryError.SUCCESS && m_repository.fillSegmentWithNames(currJunc.m_lastParticipentLink.m_segID, streetLayerWorkSeg) == RepositoryError.SUCCESS)
 			{
 				int nameTypesMask = getSegmentSignNamesMask(signLayerWorkSeg);
 
@@ -2431,7 +2433,7 @@ namespace bambino.instruction
 		{
 			bool isForward = currJunc.m_firstParticipentLink.m_linkID > 0;
 
-			if (m_repository.fillSegmentWithNames(currJunc.m_firstParticipentLink.m_segID, signLayerWorkSeg) == Segment.SUCCESS && m_repository.fillSegmentWithNames(currJunc.m_lastParticipentLink.m_segID, streetLayerWorkSeg) == Segment.SUCCESS)
+			if (m_repository.fillSegmentWithNames(currJunc.m_firstParticipentLink.m_segID, signLayerWorkSeg) == RepositoryError.SUCCESS && m_repository.fillSegmentWithNames(currJunc.m_lastParticipentLink.m_segID, streetLayerWorkSeg) == RepositoryError.SUCCESS)
 			{
 				int nameTypesMask = getSegmentSignNamesMask(signLayerWorkSeg);
 
@@ -2464,7 +2466,7 @@ namespace bambino.instruction
 			// if not branch node, point distance 0: fill with street name
 
 			int streetNameSegID = InstUtil.getLogicNameSegID(currJunc.m_lastParticipentLink, m_repository);
-			if (streetNameSegID > 0 && m_repository.fillSegmentWithNames(streetNameSegID, streetLayerWorkSeg) == Segment.SUCCESS)
+			if (streetNameSegID > 0 && m_repository.fillSegmentWithNames(streetNameSegID, streetLayerWorkSeg) == RepositoryError.SUCCESS)
 			{
 				calcActInfoBasedOnAGivenSegment(actionMask, currJunc, streetLayerWorkSeg, actionsInfo);
 			}
@@ -2588,7 +2590,7 @@ namespace bambino.instruction
 			Segment tWorkSeg = pool.getSegment();
 			int lastSegID = System.Math.Abs(currJunc.m_firstParticipentLink.m_linkID);
 
-			if (lastSegID > 0 && m_repository.fillSegmentWithNames(lastSegID, tWorkSeg) == Segment.SUCCESS)
+			if (lastSegID > 0 && m_repository.fillSegmentWithNames(lastSegID, tWorkSeg) == RepositoryError.SUCCESS)
 			{
 				int tActionMask = Instruction.NT_SOUND_FIRST;
 				calcActInfoBasedOnAGivenSegment(tActionMask, currJunc, tWorkSeg, tActionsInfo);

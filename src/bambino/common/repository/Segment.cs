@@ -5,7 +5,6 @@ namespace bambino.common.repository
 	/// </summary>
 	public class Segment
 	{
-		public const int SUCCESS = RepositoryError.SUCCESS;
 		/// <summary>the id of no segment: no route shield</summary>
 		public const int EID_DEFAULT = 0;
 		public const int ILLEGAL_NAME_OFFSET = -1;

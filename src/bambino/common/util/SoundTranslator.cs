@@ -7,8 +7,6 @@ namespace bambino.common.util
 	/// </summary>
 	public sealed class SoundTranslator
 	{
-		public const int SpeedCameraAhead = SoundIndexes.SPEED_CAMERA_AHEAD;
-
 		// the prompt of each distance code of an instruction key (bits 24-27), from code 1
 		private static readonly int[] s_distancePrompts = {
 			SoundIndexes.PREPARE_TO, SoundIndexes.IN_300_METERS, SoundIndexes.IN_1_KILOMETER, SoundIndexes.IN_1_MILE,
