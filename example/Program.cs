@@ -80,6 +80,7 @@ namespace bambino.example
 			pos.m_linkID = repository.getOriginLinkID();
 			pos.m_velocity = setSpeed;
 			int speed = 0;
+			int decimeters = 0; // driven in 0.1 m and not yet added to the position on the link
 			Instruction inst = null;
 			Instruction prevInst = new Instruction();
 			string lastDescription = null;
@@ -137,7 +138,9 @@ namespace bambino.example
 					}
 				}
 
-				pos.m_distanceOnLink += setSpeed / 10;
+				decimeters += setSpeed;
+				pos.m_distanceOnLink += decimeters / 10;
+				decimeters %= 10;
 				while (pos.m_distanceOnLink >= repository.calcSegmentLength(pos.m_linkID) && repository.getNextLink(pos.m_linkID) != 0)
 				{
 					pos.m_distanceOnLink -= repository.calcSegmentLength(pos.m_linkID);

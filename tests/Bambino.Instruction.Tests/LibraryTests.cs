@@ -94,8 +94,15 @@ namespace bambino.tests
 			Assert.Equal(new[] { "[IN_300_METERS TURN_LEFT]", "[TURN_LEFT]", "[IN_500_METERS DESTINATION_IS ON_THE_LEFT]",
 				"[IN_300_METERS DESTINATION_IS ON_THE_LEFT]", "[DESTINATION_REACHED ON_THE_LEFT]", "arrived at the destination" },
 				Array.ConvertAll(said, line => line.Substring(Math.Max(0, line.IndexOf('['))).TrimEnd()));
-			// said within a step (13 m) of where its 1.2 s at 13.9 m/s (16 m) end 300 m before the junction
+			// said within a step (13 or 14 m) of where its 1.2 s at 13.9 m/s (16 m) end 300 m before the junction
 			Assert.InRange(int.Parse(said[0].Split(' ')[1]), 500 + 300 + 16 - 13, 500 + 300 + 16);
+			// each position printed lies a whole number of seconds at 13.9 m/s from the origin
+			int length = repository.getLinkDistToDest(repository.getOriginLinkID());
+			foreach (string line in Array.FindAll(output.ToString().Split('\n'), line => line.StartsWith("at ")))
+			{
+				int driven = length - int.Parse(line.Split(' ')[1]);
+				Assert.Equal(driven, (driven * 10 + Program.CAR_SPEED - 1) / Program.CAR_SPEED * Program.CAR_SPEED / 10);
+			}
 		}
 
 		[Fact]
